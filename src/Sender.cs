@@ -1,0 +1,12 @@
+namespace RecordIt
+{
+    /// <summary>
+    /// Holds no state; its constructor does nothing.
+    /// </summary>
+    class Sender
+    {
+        public Sender()
+        {
+        }
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Collections.Generic;
+using System.Web.Script.Serialization;
+
+namespace RecordIt
+{
+	/// <summary>
+	/// Gets an upload server from the load balancer, then sends the finish request for the session
+	/// and polls the main API until the hosted video reports "ready".
+	/// </summary>
+	class SessionManager
+	{
+
+		System.Timers.Timer tmr = new System.Timers.Timer();
+		System.Timers.Timer tmr2 = new System.Timers.Timer();
+		Session session;
+		public UploadController uploadController;
+
+		//error control session end
+		int retries = 5;
+		int retryToken;
+
+		int pingRetries = 5;
+		int pingRetryToken;
+
+		int pingStatusRetries = 60;
+		int pingStatus = 0;
+		int pingStatusCheckInterval = 2000;
+
+		public string Ip;
+
+		public SessionManager (Session session)
+		{
+			this.session = session;
+
+			// This is a blocking call made during construction. Ip and uploadController are set
+			// only when the balancer answer carries an "ip". On a WebException they stay unset and
+			// AppData.error is raised instead.
+			string getLb = "http://" + AppData.recorditUrl + ":4440/api/balancer";
+			HttpWebRequest getLbReq = (HttpWebRequest)WebRequest.Create (getLb);
+			try {
+				HttpWebResponse response = (HttpWebResponse)getLbReq.GetResponse ();
+
+				StreamReader reader = new StreamReader (response.GetResponseStream ());
+				string answer = reader.ReadToEnd ();
+				Console.WriteLine ("Response: {0}", answer);
+
+				JavaScriptSerializer ser = new JavaScriptSerializer ();
+				Dictionary<string, string> res = ser.Deserialize<Dictionary<string, string>>(answer);
+
+				if (res != null && res ["ip"] != null) {
+					Console.WriteLine ("New ip cool!");
+					Ip = res ["ip"];
+					uploadController = new UploadController (this, this.Ip); // the upload controller gets initialized
+					AppData.uploadController = uploadController;
+					// The frame list is tagged with the session id before any frame is pushed.
+					uploadController.frameList.sessionId = session.id;
+					Console.WriteLine ("> {0}", session.id);
+				}
+			} catch(WebException e) {
+				Console.WriteLine ("Ping for final url timeout: {0}", e.Message);
+				AppData.error = "error_api_unavailable";
+			}
+		}
+
+		public void pushFrame (byte[] binaryImageData)
+		{
+			uploadController.pushFrame (binaryImageData);
+		}
+
+
+
+
+		public string finalize ()
+		{
+			string finalize = "http://" + this.Ip + "/api/" + session.id + "/finish";
+			Console.WriteLine ("finalize " + AppData.metadata);
+			// AppData.metadata is added to the counted frames: for example, 120 listed frames plus
+			// metadata 3 sends total_frames=123.
+			int total_frames = uploadController.frameList.getTotalFrames () + (int) AppData.metadata;
+			int fps = session.fps;
+			int width = session.width;
+			int height = session.height;
+			bool is_from_retina = session.is_from_retina;
+			string app_version = session.app_version;
+			string app_id = session.app_id;
+			bool is_diff = session.is_diff;
+			string content_type = session.content_type;
+			string postData = "";
+			postData += "total_frames=" + total_frames + "&";
+			postData += "fps=" + fps +"&";
+			postData += "width=" + width + "&";
+			postData += "height=" + height + "&";
+			// This value is lowercased to "true"/"false". is_diff below goes through bool.ToString
+			// unchanged, as "True"/"False".
+			postData += "is_from_retina=" + is_from_retina.ToString().ToLower() + "&";
+			postData += "app_version=" + app_version + "&";
+			postData += "is_diff=" + is_diff + "&";
+			postData += "content_type=" + content_type + "&";
+
+			if (AppData.appMode == "placeit") {
+				postData += "callback=" + AppData.callbackUrl + "&";
+				postData += "encode=" + AppData.encode + "&";
+				postData += "quality=" + AppData.quality + "&";
+			}
+
+			// app_id goes last so that the body has no trailing '&'.
+			postData += "app_id=" + app_id;
+
+
+			var data = Encoding.ASCII.GetBytes (postData);
+			Console.WriteLine ("Req: {0}", postData);
+
+			// Reset once it is in the body, so a later finalize does not add the same metadata
+			// again.
+			AppData.metadata = 0;
+
+			try {
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create (finalize);
+				request.ContentType = "application/x-www-form-urlencoded";
+				request.Method = "POST";
+				request.ContentLength = data.Length;
+				request.Timeout = 30000;
+				using (var stream = new StreamWriter (request.GetRequestStream ())) {
+					stream.Write (postData, 0, data.Length);
+					stream.Flush();
+					stream.Close();
+
+					HttpWebResponse response = (HttpWebResponse)request.GetResponse ();
+					using (var reader = new StreamReader (response.GetResponseStream ())) {
+						string res = reader.ReadToEnd ();
+						Console.WriteLine ("Res: {0}", res);
+
+						// This runs only after the server accepted the finish request.
+						// checkForUploadCompletion also starts the ping sequence.
+						uploadController.checkForUploadCompletion ();
+
+						AppData.session = res;
+						return res;
+					}
+				}
+			} catch(WebException e) {
+				// Any WebException on the upload server falls back to asking the main API host for
+				// the session.
+				return checkForStatus (); // request to check if all frames were finished.
+			}
+		}
+
+		/// <summary>
+		/// retryToken is not reset here, so the limit of 5 counts failures over the whole life of
+		/// this manager. The fifth failure closes the sockets and returns "error".
+		/// </summary>
+		public string checkForStatus ()
+		{
+			Console.WriteLine ("checkForStatus");
+			string status = "http://" + AppData.recorditUrl + "/api/" + session.id;
+			try {
+				HttpWebRequest statusReq = (HttpWebRequest)WebRequest.Create (status);
+				statusReq.Timeout = 30000;
+				HttpWebResponse response = (HttpWebResponse)statusReq.GetResponse ();
+
+				StreamReader reader = new StreamReader (response.GetResponseStream ());
+				string answer = reader.ReadToEnd ();
+				Console.WriteLine ("Res: {0}", answer);
+
+				uploadController.checkForUploadCompletion ();
+				AppData.session = answer;
+				return answer;
+			} catch (WebException e) {
+				Console.WriteLine ("ex {0} {1}", e.ToString (), retryToken);
+				retryToken++;
+				if (retries == retryToken) {
+					AppData.error = "error_api_unavailable";
+					uploadController.terminateSession ();
+					Console.WriteLine ("Finalize Fail Session terminated!");
+					return "error";
+				}
+
+				Console.WriteLine ("Finalize retry");
+
+				// Retries at once with no delay. This level returns "retry" whatever the nested
+				// call returns.
+				checkForStatus ();
+				return "retry";
+			}
+		}
+
+
+		/// <summary>
+		/// Guards against subscribing pingFinalUrl more than once. checkForUploadCompletion calls
+		/// startPingSequence on every call.
+		/// </summary>
+		private bool notPingingYet = true;
+		public void startPingSequence() {
+			if (notPingingYet) {
+				notPingingYet = false;
+				tmr.Interval = 5000;
+				tmr.Elapsed += new System.Timers.ElapsedEventHandler (this.pingFinalUrl);
+				tmr.Start ();
+			}
+		}
+
+		/// <summary>
+		/// Runs on a thread-pool thread every 5 s. A "ready" status hands over to tmr2. The check
+		/// runs before the increment, so the 62nd non-ready answer (about 310 s) raises the error.
+		/// The 7th failed request does the same.
+		/// </summary>
+		public void pingFinalUrl(object source, System.Timers.ElapsedEventArgs e) {
+			Console.WriteLine ("Ping...");
+			string ping = "http://" + AppData.recorditUrl + "/api/" + session.id;
+
+			try {
+				HttpWebRequest pingReq = (HttpWebRequest)WebRequest.Create (ping);
+				HttpWebResponse pingRes = (HttpWebResponse)pingReq.GetResponse ();
+
+				StreamReader reader = new StreamReader (pingRes.GetResponseStream ());
+				string answer = reader.ReadToEnd ();
+				Console.WriteLine ("Res: {0}", answer);
+
+				JavaScriptSerializer ser = new JavaScriptSerializer ();
+				Dictionary<string, string> res = ser.Deserialize<Dictionary<string, string>>(answer);
+
+				if (res != null && res["status"] != null && res["status"] == "ready") {
+					Console.WriteLine ("Status Ready!!!");
+					this.tmr.Stop ();
+
+					// tmr2 delays the "OK" signal by pingStatusCheckInterval (2 s).
+					tmr2.Interval = pingStatusCheckInterval;
+					tmr2.Elapsed += new System.Timers.ElapsedEventHandler (this.WaitToSend);
+					tmr2.Start ();
+				} else {
+					if (pingStatus > pingStatusRetries) {
+						Console.WriteLine ("Video wasn't ready for a long time");
+						AppData.error = "error_api_unavailable";
+						tmr2.Stop ();
+						tmr.Stop ();
+					}
+					pingStatus++;
+				}
+			} catch(WebException ex) {
+
+				if (pingRetryToken > pingRetries) {
+					Console.WriteLine ("Ping for final url timeout: {0}", ex.Message);
+					AppData.error = "error_api_unavailable";
+					tmr2.Stop ();
+					tmr.Stop ();
+				}
+
+				pingRetryToken++;
+			}
+		}
+
+
+		/// <summary>
+		/// Stops tmr2 first so that the signal is set only once.
+		/// </summary>
+		private void WaitToSend(Object sender, EventArgs e) {
+			tmr2.Stop ();
+			AppData.response = "OK";
+		}
+	}
+}
