@@ -235,8 +235,8 @@ namespace RecordIt
         //----------------------------------- CAPTURE REGION FROM FUNCTION
         public void Capture(object sender, EventArgs e)
         {
-            //get image - clipboard preferred due to GDI known memory leaks
-            Image img = CaptureImage.CaptureScreentoClipboard(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
+            //get image - copied from the screen
+            Image img = CaptureScreen(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
 
             //overlay cursor on top
             Graphics g = Graphics.FromImage(img);
@@ -612,8 +612,8 @@ namespace RecordIt
             //trigger lock
             imagesCapturing += 1;
 
-            //get image - clipboard preferred due to GDI known memory leaks
-            Bitmap beforePipe = CaptureImage.CaptureScreentoClipboard(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
+            //get image - copied from the screen
+            Bitmap beforePipe = CaptureScreen(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
 
             //overlay cursor on top
             Graphics g = Graphics.FromImage(beforePipe);
@@ -697,8 +697,8 @@ namespace RecordIt
                 sw.Reset();
                 sw.Start();
 
-                //get image - clipboard preferred due to GDI known memory leaks
-                Bitmap beforePipe = CaptureImage.CaptureScreentoClipboard(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
+                //get image - copied from the screen
+                Bitmap beforePipe = CaptureScreen(coordinates[0], coordinates[1], dimensions[0], dimensions[1]);
 
                 //overlay cursor on top
                 Graphics g = Graphics.FromImage(beforePipe);

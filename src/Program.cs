@@ -9,6 +9,8 @@ namespace RecordIt {
 		static void Main(string[] args) {
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
+			Application.ThreadException += new ThreadExceptionEventHandler(ApplicationThreadException);
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomainOnUnhandledException);
 
 			bool userHasAnotherInstanceRunning;
 			// The out flag is true when this process created the mutex. A false value therefore

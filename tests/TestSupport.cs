@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+// The program keeps its state in static fields, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RecordIt.Tests
+{
+	static class TestSupport
+	{
+		/// <summary>
+		/// Where the service stand-in keeps what it receives (scripts/verify sets it).
+		/// </summary>
+		public static string ServerData
+		{
+			get { return Environment.GetEnvironmentVariable("RECORDIT_SERVER_DATA") ?? Path.Combine(Path.GetTempPath(), "recordit-server"); }
+		}
+
+		/// <summary>
+		/// Waits for the condition, pumping this thread's messages so that the program's timers run.
+		/// </summary>
+		public static bool WaitUntil(Func<bool> condition, int milliseconds)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (watch.ElapsedMilliseconds > milliseconds)
+				{
+					return false;
+				}
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The tray icon and its menu, as Program.Main shows them; upload progress is reported there.
+		/// </summary>
+		public static UIController ShowTray()
+		{
+			UIController ui = new UIController();
+			ui.Display();
+			AppData.UIController = ui;
+			return ui;
+		}
+
+		/// <summary>
+		/// A session's status polling outlives a test; stopped, it cannot set AppData.error or
+		/// AppData.response while a later test runs.
+		/// </summary>
+		public static void StopPolling(SessionManager sessionManager)
+		{
+			foreach (string timer in new[] { "tmr", "tmr2" })
+			{
+				FieldInfo field = typeof(SessionManager).GetField(timer, BindingFlags.NonPublic | BindingFlags.Instance);
+				((System.Timers.Timer)field.GetValue(sessionManager)).Stop();
+			}
+		}
+
+		public static byte[] Png(int width, int height)
+		{
+			using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(width, height))
+			{
+				return CaptureController.imageToByteArray(image);
+			}
+		}
+	}
+}
