@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using RecordIt.Properties;
+using Xunit;
+
+namespace RecordIt.Tests
+{
+	public class UploadTests
+	{
+		// The service stand-in listens on 127.0.0.1 only, so nothing answers here.
+		const string ClosedHost = "127.0.0.2";
+
+		[Fact]
+		public void WithTheServiceDownARecordingEndsInTheErrorNoticeAndTheTrayReturnsToIdle()
+		{
+			AppData.appMode = "";
+			AppData.appState = "idle";
+			AppData.error = "";
+			Settings.Default.startTooltip = false;
+			string url = AppData.recorditUrl;
+
+			using (UIController ui = TestSupport.ShowTray())
+			{
+				ui.Init();
+				ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+				AppData.selectionX = 10;
+				AppData.selectionY = 10;
+				AppData.selectionWidth = 40;
+				AppData.selectionHeight = 30;
+				AppData.appState = "ready";
+
+				AppData.recorditUrl = ClosedHost;
+				try
+				{
+					ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+				}
+				finally
+				{
+					AppData.recorditUrl = url;
+				}
+				Assert.True(TestSupport.WaitUntil(() => AppData.appState == "error", 5000));
+				Assert.Equal(1, AppData.notifications.Opacity);
+				Assert.Equal("Record", AppData.menu.recordItem.Text);
+				Assert.True(TestSupport.WaitUntil(() => AppData.appState == "idle", 8000));
+			}
+		}
+
+		[Fact]
+		public void AFailedFinishFallsBackToStatusChecksThatGiveUpAfterTheFifthFailure()
+		{
+			// The service does not know this session, so every status check fails.
+			SessionManager sessionManager = new SessionManager(new Session());
+			sessionManager.Ip = ClosedHost;
+			AppData.error = "";
+
+			Assert.Equal("retry", sessionManager.finalize());
+			Assert.Equal("error_api_unavailable", AppData.error);
+			Assert.Null(sessionManager.uploadController.socketController);
+		}
+
+		[Fact]
+		public void PollingASessionTheServiceDoesNotKnowGivesUpAtTheSeventhFailure()
+		{
+			SessionManager sessionManager = new SessionManager(new Session());
+			AppData.error = "";
+
+			for (int i = 0; i < 6; i++)
+			{
+				sessionManager.pingFinalUrl(null, null);
+			}
+			Assert.Equal("", AppData.error);
+			sessionManager.pingFinalUrl(null, null);
+			Assert.Equal("error_api_unavailable", AppData.error);
+			sessionManager.uploadController.terminateSession();
+		}
+
+		[Fact]
+		public void FiveFailedConnectionsReportTheSocketServerUnavailable()
+		{
+			ushort socketPort = AppData.recorditSocketPort;
+			AppData.recorditSocketPort = 9;
+			AppData.error = "";
+			try
+			{
+				SessionManager sessionManager = new SessionManager(new Session());
+				Assert.True(TestSupport.WaitUntil(() => AppData.error == "error_socketserver_unavailable", 5000));
+				Assert.Null(sessionManager.uploadController.socketController);
+			}
+			finally
+			{
+				AppData.recorditSocketPort = socketPort;
+			}
+		}
+
+		[Fact]
+		public void AFrameWhoseTransferFailedIsSentAgainOnAnotherConnection()
+		{
+			// An upload server that drops the connection of the first packet it gets and answers
+			// every later one.
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			int packets = 0;
+			new Thread(() =>
+			{
+				while (true)
+				{
+					TcpClient client = server.AcceptTcpClient();
+					new Thread(() =>
+					{
+						using (client)
+						{
+							NetworkStream stream = client.GetStream();
+							for (int b = stream.ReadByte(); b != -1; b = stream.ReadByte())
+							{
+								if (b != 0x1C)
+								{
+									continue;
+								}
+								if (Interlocked.Increment(ref packets) == 1)
+								{
+									return;
+								}
+								stream.Write(Encoding.ASCII.GetBytes("OK\x1C"), 0, 3);
+							}
+						}
+					}) { IsBackground = true }.Start();
+				}
+			}) { IsBackground = true }.Start();
+
+			ushort socketPort = AppData.recorditSocketPort;
+			AppData.recorditSocketPort = (ushort)((IPEndPoint)server.LocalEndpoint).Port;
+			UIController ui = TestSupport.ShowTray();
+			try
+			{
+				SessionManager sessionManager = new SessionManager(new Session());
+				UploadController upload = sessionManager.uploadController;
+				Assert.True(TestSupport.WaitUntil(() => upload.socketController.CanSend(), 5000));
+
+				upload.pushFrame(new byte[] { 7, 7, 7 });
+				Assert.True(TestSupport.WaitUntil(() => upload.frameList.noFramesLeft(), 5000));
+				Assert.Equal(2, packets);
+				Assert.Equal("100%", AppData.menu.recordItem.Text);
+
+				TestSupport.StopPolling(sessionManager);
+				upload.terminateSession();
+			}
+			finally
+			{
+				AppData.recorditSocketPort = socketPort;
+				server.Stop();
+				ui.Dispose();
+			}
+		}
+
+		[Fact]
+		public void FailuresOfAFrameNoLongerListedEndTheUploadAtTheFiftieth()
+		{
+			SessionManager sessionManager = new SessionManager(new Session());
+			UploadController upload = sessionManager.uploadController;
+			upload.frameList.addFrame(new byte[] { 1 });
+			upload.frameList.removeFrameAtIndex(0);
+			AppData.error = "";
+
+			for (int i = 0; i < 49; i++)
+			{
+				upload.frameTransferError("lost", 0);
+			}
+			Assert.Equal("", AppData.error);
+			upload.frameTransferError("lost", 0);
+			Assert.Equal("error_retry_limit", AppData.error);
+
+			TestSupport.StopPolling(sessionManager);
+			upload.terminateSession();
+		}
+	}
+}
