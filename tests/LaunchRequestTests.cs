@@ -70,7 +70,6 @@ namespace RecordIt.Tests
 			SessionManager sessionManager = new SessionManager(session);
 			sessionManager.finalize();
 			TestSupport.StopPolling(sessionManager);
-			sessionManager.uploadController.terminateSession();
 
 			string finish = File.ReadAllText(Path.Combine(TestSupport.ServerData, session.id, "finish.txt"));
 			Assert.Contains("fps=12\n", finish);

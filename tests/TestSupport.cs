@@ -63,12 +63,15 @@ namespace RecordIt.Tests
 			}
 		}
 
-		public static byte[] Png(int width, int height)
+		/// <summary>
+		/// The upload's ten connections open one after another; closing them while they still open
+		/// is not something the program does.
+		/// </summary>
+		public static void WaitForAllConnections(SessionManager sessionManager)
 		{
-			using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(width, height))
-			{
-				return CaptureController.imageToByteArray(image);
-			}
+			FieldInfo counter = typeof(SocketController).GetField("connectionsCounter", BindingFlags.NonPublic | BindingFlags.Instance);
+			SocketController sockets = sessionManager.uploadController.socketController;
+			Assert.True(WaitUntil(() => (int)counter.GetValue(sockets) == 10, 5000));
 		}
 	}
 }

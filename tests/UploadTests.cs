@@ -55,6 +55,7 @@ namespace RecordIt.Tests
 		{
 			// The service does not know this session, so every status check fails.
 			SessionManager sessionManager = new SessionManager(new Session());
+			TestSupport.WaitForAllConnections(sessionManager);
 			sessionManager.Ip = ClosedHost;
 			AppData.error = "";
 
@@ -76,7 +77,6 @@ namespace RecordIt.Tests
 			Assert.Equal("", AppData.error);
 			sessionManager.pingFinalUrl(null, null);
 			Assert.Equal("error_api_unavailable", AppData.error);
-			sessionManager.uploadController.terminateSession();
 		}
 
 		[Fact]
@@ -147,7 +147,6 @@ namespace RecordIt.Tests
 				Assert.Equal("100%", AppData.menu.recordItem.Text);
 
 				TestSupport.StopPolling(sessionManager);
-				upload.terminateSession();
 			}
 			finally
 			{
@@ -175,7 +174,6 @@ namespace RecordIt.Tests
 			Assert.Equal("error_retry_limit", AppData.error);
 
 			TestSupport.StopPolling(sessionManager);
-			upload.terminateSession();
 		}
 	}
 }
