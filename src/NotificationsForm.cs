@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
@@ -123,13 +124,21 @@ namespace RecordIt
         {
             if (this.Opacity > 0 && (shownNotification == "success" || shownNotification == "customend"))
             {
-                if (String.IsNullOrEmpty(AppData.browser))
+                try
                 {
-                    Process.Start(AppData.url);
+                    if (String.IsNullOrEmpty(AppData.browser))
+                    {
+                        Process.Start(AppData.url);
+                    }
+                    else
+                    {
+                        Process.Start(AppData.browser, AppData.url);
+                    }
                 }
-                else
+                catch (Win32Exception ex)
                 {
-                    Process.Start(AppData.browser, AppData.url);
+                    // No program could open it (Mono cannot hand a URL to the desktop).
+                    Console.WriteLine("Cannot open {0}: {1}", AppData.url, ex.Message);
                 }
                 Hide_Notification();
             }

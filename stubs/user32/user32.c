@@ -44,6 +44,8 @@ typedef struct {
 extern int GdipCreateBitmapFromScan0(int width, int height, int stride, int format, unsigned char *scan0, void **bitmap);
 extern int GdipDrawImageI(void *graphics, void *image, int x, int y);
 extern int GdipDisposeImage(void *image);
+extern int GdipGetDC(void *graphics, void **hdc);
+extern int GdipReleaseDC(void *graphics, void *hdc);
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static Display *display;
@@ -140,9 +142,13 @@ int DrawIcon(void *hdc, int x, int y, void *hIcon)
 	for (i = 0; i < count; i++) {
 		pixels[i] = (uint32_t)image->pixels[i];
 	}
+	/* libgdiplus refuses to draw while the HDC is out, so it is handed back for the drawing and
+	 * taken again for the caller's ReleaseHdc. */
 	if (GdipCreateBitmapFromScan0(image->width, image->height, image->width * 4, PixelFormat32bppPARGB,
 			(unsigned char *)pixels, &bitmap) == 0) {
+		GdipReleaseDC(hdc, hdc);
 		status = GdipDrawImageI(hdc, bitmap, x - image->xhot, y - image->yhot);
+		GdipGetDC(hdc, &hdc);
 		GdipDisposeImage(bitmap);
 	}
 	free(pixels);
