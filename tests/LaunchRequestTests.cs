@@ -67,7 +67,7 @@ namespace RecordIt.Tests
 
 			Session session = new Session();
 			session.fps = 12;
-			SessionManager sessionManager = new SessionManager(session);
+			SessionManager sessionManager = TestSupport.StartSession(session);
 			sessionManager.finalize();
 			TestSupport.StopPolling(sessionManager);
 

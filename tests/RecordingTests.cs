@@ -21,14 +21,8 @@ namespace RecordIt.Tests
 			Settings.Default.gestures = true;
 			Settings.Default.gesturesColor = "255, 255, 255";
 
-			// Something blue on screen to record.
-			Form content = new Form();
-			content.BackColor = Color.Blue;
-			content.FormBorderStyle = FormBorderStyle.None;
-			content.StartPosition = FormStartPosition.Manual;
-			content.Bounds = new Rectangle(700, 500, 200, 150);
-			content.ShowInTaskbar = false;
-			content.Show();
+			Form content = TestSupport.ShowBlueArea(new Rectangle(700, 500, 200, 150));
+			Cursor.Position = new Point(760, 560);
 
 			using (UIController ui = TestSupport.ShowTray())
 			{
@@ -58,15 +52,19 @@ namespace RecordIt.Tests
 				Assert.EndsWith("%" + id, Settings.Default.recordings);
 				Assert.Equal("http://screencasts.example/" + id, AppData.url);
 
-				// Frame 1 is the whole region; the next one is its difference from frame 1.
+				// Frame 1 is the whole region with the highlight at the cursor; the next one is its
+				// difference from frame 1.
 				string frames = Path.Combine(TestSupport.ServerData, id);
 				using (Bitmap first = new Bitmap(Path.Combine(frames, "1.png")))
 				using (Bitmap second = new Bitmap(Path.Combine(frames, "2.png")))
 				{
 					Assert.Equal(new Size(100, 80), first.Size);
-					Assert.Equal(Color.Blue.ToArgb(), first.GetPixel(50, 40).ToArgb());
-					Assert.Equal(Color.Black.ToArgb(), second.GetPixel(50, 40).ToArgb());
+					Assert.Equal(Color.Blue.ToArgb(), first.GetPixel(90, 70).ToArgb());
+					Assert.True(first.GetPixel(40, 40).R > 100);
+					Assert.Equal(Color.Black.ToArgb(), second.GetPixel(90, 70).ToArgb());
 				}
+
+				Assert.True(TestSupport.WaitUntil(() => AppData.appState == "idle", 8000));
 			}
 			content.Close();
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -51,6 +52,39 @@ namespace RecordIt.Tests
 		}
 
 		/// <summary>
+		/// Something blue on screen to record.
+		/// </summary>
+		public static Form ShowBlueArea(Rectangle bounds)
+		{
+			Form area = new Form();
+			area.BackColor = Color.Blue;
+			area.FormBorderStyle = FormBorderStyle.None;
+			area.StartPosition = FormStartPosition.Manual;
+			area.Bounds = bounds;
+			area.ShowInTaskbar = false;
+			area.Show();
+			return area;
+		}
+
+		/// <summary>
+		/// True when a pixel within 8 pixels of the given one is not blue.
+		/// </summary>
+		public static bool DrawnNear(Bitmap frame, int x, int y)
+		{
+			for (int dy = -8; dy <= 8; dy++)
+			{
+				for (int dx = -8; dx <= 8; dx++)
+				{
+					if (frame.GetPixel(x + dx, y + dy).ToArgb() != Color.Blue.ToArgb())
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// A session's status polling outlives a test; stopped, it cannot set AppData.error or
 		/// AppData.response while a later test runs.
 		/// </summary>
@@ -64,14 +98,17 @@ namespace RecordIt.Tests
 		}
 
 		/// <summary>
-		/// The upload's ten connections open one after another; closing them while they still open
-		/// is not something the program does.
+		/// A session with its upload's ten connections open. They open one after another; a test
+		/// waits for them, so that none is still opening when the test ends the upload or a later
+		/// test changes the upload port.
 		/// </summary>
-		public static void WaitForAllConnections(SessionManager sessionManager)
+		public static SessionManager StartSession(Session session)
 		{
+			SessionManager sessionManager = new SessionManager(session);
 			FieldInfo counter = typeof(SocketController).GetField("connectionsCounter", BindingFlags.NonPublic | BindingFlags.Instance);
 			SocketController sockets = sessionManager.uploadController.socketController;
 			Assert.True(WaitUntil(() => (int)counter.GetValue(sockets) == 10, 5000));
+			return sessionManager;
 		}
 	}
 }

@@ -54,8 +54,7 @@ namespace RecordIt.Tests
 		public void AFailedFinishFallsBackToStatusChecksThatGiveUpAfterTheFifthFailure()
 		{
 			// The service does not know this session, so every status check fails.
-			SessionManager sessionManager = new SessionManager(new Session());
-			TestSupport.WaitForAllConnections(sessionManager);
+			SessionManager sessionManager = TestSupport.StartSession(new Session());
 			sessionManager.Ip = ClosedHost;
 			AppData.error = "";
 
@@ -67,7 +66,7 @@ namespace RecordIt.Tests
 		[Fact]
 		public void PollingASessionTheServiceDoesNotKnowGivesUpAtTheSeventhFailure()
 		{
-			SessionManager sessionManager = new SessionManager(new Session());
+			SessionManager sessionManager = TestSupport.StartSession(new Session());
 			AppData.error = "";
 
 			for (int i = 0; i < 6; i++)
@@ -142,9 +141,9 @@ namespace RecordIt.Tests
 				Assert.True(TestSupport.WaitUntil(() => upload.socketController.CanSend(), 5000));
 
 				upload.pushFrame(new byte[] { 7, 7, 7 });
-				Assert.True(TestSupport.WaitUntil(() => upload.frameList.noFramesLeft(), 5000));
+				Assert.True(TestSupport.WaitUntil(() => AppData.menu.recordItem.Text == "100%", 5000));
+				Assert.True(upload.frameList.noFramesLeft());
 				Assert.Equal(2, packets);
-				Assert.Equal("100%", AppData.menu.recordItem.Text);
 
 				TestSupport.StopPolling(sessionManager);
 			}
@@ -159,7 +158,7 @@ namespace RecordIt.Tests
 		[Fact]
 		public void FailuresOfAFrameNoLongerListedEndTheUploadAtTheFiftieth()
 		{
-			SessionManager sessionManager = new SessionManager(new Session());
+			SessionManager sessionManager = TestSupport.StartSession(new Session());
 			UploadController upload = sessionManager.uploadController;
 			upload.frameList.addFrame(new byte[] { 1 });
 			upload.frameList.removeFrameAtIndex(0);
