@@ -44,6 +44,7 @@ namespace RecordIt
             }
             else
             {
+                // The other notices have texts of their own.
                 title.Text = titleOf(name);
                 message.Text = messageOf(name);
             }
@@ -93,9 +94,7 @@ namespace RecordIt
                 case "processing": return "Processing your screencast";
                 case "success": return "Your screencast is ready";
                 case "error": return "Recording failed";
-                case "customstart": return "Ready to record";
                 case "customresize": return "Adjust your selection";
-                case "customend": return "Recording finished";
                 default: return "";
             }
         }
@@ -108,9 +107,7 @@ namespace RecordIt
                 case "processing": return "The last frames are being uploaded.";
                 case "success": return "The link is on your clipboard. Click here to open it.";
                 case "error": return "The upload service could not be reached. Please try again.";
-                case "customstart": return "Click the tray icon and drag over the area to record.";
                 case "customresize": return "The selection keeps the requested proportions. Drag its corner to resize it.";
-                case "customend": return "Click here to continue.";
                 default: return "";
             }
         }
