@@ -1,8 +1,7 @@
 using System;
 using System.Drawing;
-using System.Reflection;
-using System.Resources;
 using System.Windows.Forms;
+using RecordIt.Properties;
 
 namespace RecordIt {
 	/// <summary>
@@ -10,7 +9,6 @@ namespace RecordIt {
 	/// </summary>
 	class Utils {
 		System.Windows.Forms.Timer animationTimer = new System.Windows.Forms.Timer();
-		ResourceManager rm = new ResourceManager("RecordIt.Properties.Resources", Assembly.GetExecutingAssembly());
 		string animationName;
 		int animationFrames;
 		int animationFrame;
@@ -55,7 +53,7 @@ namespace RecordIt {
 
 		private void animate(object sender, EventArgs e) {
 			animationFrame = animationFrame % animationFrames + 1;
-			AppData.ni.Icon = (Icon)rm.GetObject(animationName + "_" + animationFrame.ToString("00"));
+			AppData.ni.Icon = (Icon)Resources.ResourceManager.GetObject(animationName + "_" + animationFrame.ToString("00"));
 		}
 
 		public void iconVisible() {

@@ -24,18 +24,8 @@ namespace RecordIt.Tests
 			Form content = TestSupport.ShowBlueArea(new Rectangle(700, 500, 200, 150));
 			Cursor.Position = new Point(760, 560);
 
-			using (UIController ui = TestSupport.ShowTray())
+			using (UIController ui = TestSupport.ReadyToRecord(new Rectangle(720, 520, 100, 80)))
 			{
-				ui.Init();
-				ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-				Assert.Equal("selecting", AppData.appState);
-
-				// What CaptureForm keeps once a rectangle has been dragged over the blue area.
-				AppData.selectionX = 720;
-				AppData.selectionY = 520;
-				AppData.selectionWidth = 100;
-				AppData.selectionHeight = 80;
-				AppData.appState = "ready";
 				TestSupport.WaitUntil(() => false, 500);
 
 				ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));

@@ -52,6 +52,24 @@ namespace RecordIt.Tests
 		}
 
 		/// <summary>
+		/// The tray, started as Main starts it, in the state CaptureForm leaves once a rectangle
+		/// has been dragged over the region: ready, with the region as the selection.
+		/// </summary>
+		public static UIController ReadyToRecord(Rectangle region)
+		{
+			UIController ui = ShowTray();
+			ui.Init();
+			ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			Assert.Equal("selecting", AppData.appState);
+			AppData.selectionX = region.X;
+			AppData.selectionY = region.Y;
+			AppData.selectionWidth = region.Width;
+			AppData.selectionHeight = region.Height;
+			AppData.appState = "ready";
+			return ui;
+		}
+
+		/// <summary>
 		/// Something blue on screen to record.
 		/// </summary>
 		public static Form ShowBlueArea(Rectangle bounds)

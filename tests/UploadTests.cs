@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -24,16 +25,8 @@ namespace RecordIt.Tests
 			Settings.Default.startTooltip = false;
 			string url = AppData.recorditUrl;
 
-			using (UIController ui = TestSupport.ShowTray())
+			using (UIController ui = TestSupport.ReadyToRecord(new Rectangle(10, 10, 40, 30)))
 			{
-				ui.Init();
-				ui.Mouse_Down(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-				AppData.selectionX = 10;
-				AppData.selectionY = 10;
-				AppData.selectionWidth = 40;
-				AppData.selectionHeight = 30;
-				AppData.appState = "ready";
-
 				AppData.recorditUrl = ClosedHost;
 				try
 				{
