@@ -51,6 +51,8 @@ namespace RecordIt
             this.Opacity = 0;
             isWaiting = true;
             buttonTimer.Interval = 500;
+            // Taken off first, so each showRecord leaves one handler on the timer.
+            buttonTimer.Tick -= new EventHandler(showButton);
             buttonTimer.Tick += new EventHandler(showButton);
             // critical point: start timer
             buttonTimer.Start();

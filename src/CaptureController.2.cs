@@ -95,6 +95,11 @@ namespace RecordIt
         /// </summary>
         private Dictionary<int, System.Drawing.Image> metadata = new Dictionary<int, System.Drawing.Image>();
         /// <summary>
+        /// Held while a capture thread stores a frame, while the first frame is copied and for the
+        /// whole of each diff thread.
+        /// </summary>
+        private readonly object frameLock = new object();
+        /// <summary>
         /// In placeit mode, maps a capture index to the PNG file that holds that frame.
         /// </summary>
         private Dictionary<int, string> metadisk = new Dictionary<int, string>();
@@ -149,12 +154,13 @@ namespace RecordIt
         #region LifeCycle
         /// <summary>
         /// Starts capturing the region at captureCoordinates with size captureDimensions, both
-        /// given as {x, y} and {width, height}. When gestures are on, it first loads and tints the
-        /// overlay images and hooks global mouse-downs.
+        /// given as {x, y} and {width, height}. When captureImageWhile draws the highlight (gestures
+        /// on with highlight 0, or highlight 1), it first loads and tints the overlay images and
+        /// hooks global mouse-downs.
         /// </summary>
         public void start(int[] captureDimensions, int[] captureCoordinates, SessionManager sessionManager)
         {
-            if (gesturesEnabled)
+            if (gesturesEnabled && AppData.highlight == 0 || AppData.highlight == 1)
             {
                 rm = new ResourceManager("RecordIt.Properties.Resources", Assembly.GetExecutingAssembly());
 
@@ -228,7 +234,7 @@ namespace RecordIt
         /// </summary>
         public void stop()
         {
-            if (gesturesEnabled)
+            if (m_mouseListener != null)
             {
                 m_mouseListener.Dispose();
             }
@@ -351,8 +357,8 @@ namespace RecordIt
             {
                 // The frame limit. At 69 ms per frame, 360 frames is roughly 25 seconds. Recording
                 // is ended by simulating a click on the toggle button, so the normal stop path
-                // runs.
-                if (imagesCaptured > 360)
+                // runs; once it has stopped capture, no further click is sent.
+                if (imagesCaptured > 360 && allowCapture)
                 {
                     //Close the Recording. Trigger click over Recording Toggle Button
                     Point pos = AppData.buttons.Location;
@@ -365,7 +371,7 @@ namespace RecordIt
             {
                 // The frame limit in normal mode. For example, at 10 fps (100 ms), 1200 frames is
                 // about 2 minutes.
-                if (imagesCaptured > 1200)
+                if (imagesCaptured > 1200 && allowCapture)
                 {
                     //Close the Recording. Trigger click over Recording Toggle Button
                     Point pos = AppData.buttons.Location;
@@ -390,9 +396,14 @@ namespace RecordIt
                 // serve as the base for the first diff.
                 if (imageCounter == 1)
                 {
-                    Bitmap first = (Bitmap)metadata[1].Clone();
+                    Bitmap first;
+                    lock (frameLock)
+                    {
+                        first = (Bitmap)metadata[1].Clone();
+                    }
                     byte[] bytes = imageToByteArray(first);
                     SM.pushFrame(bytes);
+                    first.Dispose();
                     imageCounter++;
                     imagesSent++;
                     
@@ -433,6 +444,7 @@ namespace RecordIt
                                         }
                                         catch
                                         {
+                                            isSaving = false;
                                             Console.WriteLine("CANT SAVE IMAGE");
                                         }
                                     }
@@ -458,8 +470,11 @@ namespace RecordIt
                                             GC.Collect();
                                             imagesDiffing--;
                                         }
-                                    } else
+                                    } else if (!this.allowCapture)
                                     {
+                                        // Once capture has stopped and every spooled pair is sent,
+                                        // the unsaved frame is dropped so metadata can fall to one
+                                        // entry; while capturing it still has to be spooled.
                                         this.metadata.Remove(imagesToDisk + 1);
                                     }
                                 }
@@ -470,9 +485,9 @@ namespace RecordIt
                                 {
                                     // The number of frames captured but not yet sent.
                                     int frameBack = imagesCaptured - imagesSent;
-                                    // When one diff is already running and at least two frames are
-                                    // pending, this takes the pair after the pair that diff is
-                                    // using.
+                                    // Only when an earlier diff failed midway is imagesDiffing 1
+                                    // here: with at least two frames pending, this takes the pair
+                                    // after the one that diff was using.
                                     if (imagesDiffing == 1 && frameBack > 1)
                                     {
                                         Bitmap clone1 = (Bitmap)metadata[imagesSent + 1].Clone();
@@ -507,7 +522,9 @@ namespace RecordIt
                         return;
                     };
 
-                    Thread t_diff = new Thread(diff);
+                    // Under frameLock the diffs run one at a time, so they reach the session in
+                    // frame order.
+                    Thread t_diff = new Thread(() => { lock (frameLock) { diff(); } });
                     t_diff.Start();
                     imageCounter++;
                 }
@@ -622,7 +639,7 @@ namespace RecordIt
         {
             try
             {
-                this.imagesCapturing++;
+                Interlocked.Increment(ref this.imagesCapturing);
 
                 this.sw.Reset();
                 this.sw.Start();
@@ -668,7 +685,8 @@ namespace RecordIt
                                 Cursor.Position.Y - coordinates[1] - (this.cf1Tinted.Height / 2)
                             );
                         }
-                        clickAnimation--;
+                        // Overlapping captures may both take the last step; it stops at 0.
+                        clickAnimation = Math.Max(clickAnimation - 1, 0);
                     }
                 }
                 else
@@ -684,11 +702,17 @@ namespace RecordIt
                     }
                 }
                 h.Save();
-                imagesCaptured++;
 
                 Bitmap ng = g.Clone() as Bitmap;
-                metadata.Add(imagesCaptured, (Image)ng);
+                // Overlapping captures and the diff threads share metadata and the counters
+                // through frameLock; the frame is stored before it is counted.
+                lock (frameLock)
+                {
+                    metadata.Add(imagesCaptured + 1, (Image)ng);
+                    imagesCaptured++;
+                }
                 g.Dispose();
+                h.Dispose();
 
                 sw.Stop();
                 Console.WriteLine("************ Capture " + sw.Elapsed.Milliseconds.ToString());
@@ -708,12 +732,13 @@ namespace RecordIt
                 swt.Reset();
                 swt.Start();
 
-                this.imagesCapturing--;
+                Interlocked.Decrement(ref this.imagesCapturing);
                 GC.Collect();
             }
             catch
             {
                 Console.WriteLine("FAILED CAPTURE!!!");
+                Interlocked.Decrement(ref this.imagesCapturing);
             }
         }
 
@@ -782,7 +807,7 @@ namespace RecordIt
 
         private ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
+            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageEncoders();
             foreach (ImageCodecInfo codec in codecs)
             {
                 if (codec.FormatID == format.Guid)

@@ -214,10 +214,10 @@ namespace RecordIt
         #region stop
         public void stop()
         {
-            if (gesturesEnabled)
+            // start creates m_mouseListener only when it loads the highlight images.
+            if (m_mouseListener != null)
             {
-                // m_mouseListener stays null when start did not create it; the empty catch absorbs
-                // that and any dispose failure.
+                // The empty catch absorbs any dispose failure.
                 try
                 {
                     //dispose of the mouse handler
@@ -380,13 +380,18 @@ namespace RecordIt
                 if (imageCounter == 1)
                 {
                     //at least 1 frame captured send the first image to the stream
-                    Bitmap c1 = (System.Drawing.Bitmap)metadata[1].Clone();
+                    Bitmap c1;
+                    lock (frameLock)
+                    {
+                        c1 = (System.Drawing.Bitmap)metadata[1].Clone();
+                    }
 
                     //save clone to frame buffer
                     byte[] imgData = imageToByteArray(c1);
                     // The first frame goes out whole as the base for the later differences. It
                     // stays in metadata as the first frame of the first diff pair.
                     SM.pushFrame(imgData);
+                    c1.Dispose();
 
                     //advance counters
                     imageCounter += 1;
@@ -492,8 +497,11 @@ namespace RecordIt
                                             imagesDiffing -= 1;
                                         }
                                     }
-                                    else
+                                    else if (allowCapture == false)
                                     {
+                                        // Once capture has stopped and every spooled pair is sent,
+                                        // the unsaved frame is dropped so metadata can fall to one
+                                        // entry; while capturing it still has to be spooled.
                                         // Dictionary.Remove on a missing key returns false and
                                         // does not throw.
                                         metadata.Remove(imagesToDisk + 1);
@@ -512,8 +520,9 @@ namespace RecordIt
                                     //two in queue diff first one completely, second from middle
                                     if (imagesDiffing == 1 && uploadQ > 1)
                                     {
-                                        // While another diff is running and at least two frames
-                                        // are queued, this diffs the pair one ahead of imagesSent.
+                                        // Only reached when an earlier diff failed midway: with at
+                                        // least two frames queued, this diffs the pair one ahead of
+                                        // imagesSent.
                                         Bitmap c1 = (System.Drawing.Bitmap)metadata[imagesSent + 1].Clone();
                                         Bitmap c2 = (System.Drawing.Bitmap)metadata[imagesSent + 2].Clone();
 
@@ -571,8 +580,10 @@ namespace RecordIt
                         }
                     });
 
-                    // One diff thread per tick, running alongside the capture threads.
-                    new Thread(time) { Name = "threadDiffing" }.Start();
+                    // One diff thread per tick, running alongside the capture threads. Under
+                    // frameLock the diffs run one at a time, so they reach the session in frame
+                    // order, and each finds imagesDiffing at 0.
+                    new Thread(() => { lock (frameLock) { time(); } }) { Name = "threadDiffing" }.Start();
 
                     //adjust this counter so that it stays within parameters
                     imageCounter += 1;
@@ -688,11 +699,11 @@ namespace RecordIt
         public void captureImageWhile()
         {
             // Any failure is logged and the frame is dropped. imagesCaptured rises only once the
-            // capture and overlay have succeeded.
+            // frame is stored under its number.
             try
             {
                 //trigger lock
-                imagesCapturing += 1;
+                Interlocked.Increment(ref imagesCapturing);
 
                 sw.Reset();
                 sw.Start();
@@ -728,7 +739,8 @@ namespace RecordIt
                         {
                             g.DrawImage(cf1Tinted, Cursor.Position.X - coordinates[0] - cf1Tinted.Width / 2, Cursor.Position.Y - coordinates[1] - cf1Tinted.Height / 2);
                         }
-                        clickAnimation -= 1;
+                        // Overlapping captures may both take the last step; it stops at 0.
+                        clickAnimation = Math.Max(clickAnimation - 1, 0);
                     }
                 }
                 else
@@ -753,15 +765,19 @@ namespace RecordIt
                 g.Save();
                 
 
-                //count images
-                imagesCaptured += 1;
-
                 //add to dictionary so that it can be diffed
                 Bitmap b = beforePipe.Clone() as Bitmap;
-                // Dictionary.Add throws if this frame number is already present; the catch below
-                // then drops the frame.
-                metadata.Add(imagesCaptured, b);
+                // Overlapping captures and the diff threads share metadata and the counters
+                // through frameLock; the frame is stored before it is counted.
+                lock (frameLock)
+                {
+                    metadata.Add(imagesCaptured + 1, b);
+
+                    //count images
+                    imagesCaptured += 1;
+                }
                 beforePipe.Dispose();
+                g.Dispose();
 
                 //sw is a variable that benchmarks 
                 sw.Stop();
@@ -784,7 +800,7 @@ namespace RecordIt
                 swt.Start();
 
                 //trigger unlock lock
-                imagesCapturing -= 1;
+                Interlocked.Decrement(ref imagesCapturing);
 
                 //trigger GC
                 System.GC.Collect();
@@ -792,6 +808,7 @@ namespace RecordIt
             catch(Exception e)
             {
                 Console.WriteLine("The e: " +e);
+                Interlocked.Decrement(ref imagesCapturing);
             }
         }
         #endregion
@@ -873,7 +890,7 @@ namespace RecordIt
         /// </summary>
         private ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
+            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageEncoders();
             foreach (ImageCodecInfo codec in codecs)
             {
                 if (codec.FormatID == format.Guid)
@@ -893,6 +910,11 @@ namespace RecordIt
         /// remove them.
         /// </summary>
         private Dictionary<int, Image> metadata = new Dictionary<int, Image>();
+        /// <summary>
+        /// Held while a capture thread stores a frame, while the first frame is copied and for
+        /// the whole of each diff thread.
+        /// </summary>
+        private readonly object frameLock = new object();
         /// <summary>
         /// Disk path of each saved placeit frame, keyed by the same frame number.
         /// </summary>

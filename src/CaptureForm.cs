@@ -138,6 +138,8 @@ namespace RecordIt
                     // Graphics objects are recreated for the new client areas.
                     if (AppData.appState == "selecting")
                     {
+                        clientDC.Dispose();
+                        clientDC2.Dispose();
                         clientDC = AppData.crosshair.CreateGraphics();
                         clientDC2 = AppData.selection.CreateGraphics();
                     }
@@ -165,6 +167,8 @@ namespace RecordIt
                     
                     if (AppData.appState == "selecting")
                     {
+                        clientDC.Dispose();
+                        clientDC2.Dispose();
                         clientDC = AppData.crosshair.CreateGraphics(); // Changed from this.CreateGraphics() so we can draw to a different form
                         clientDC2 = AppData.selection.CreateGraphics(); // Changed from this.CreateGraphics() so we can draw to a different form
                     }
@@ -400,6 +404,8 @@ namespace RecordIt
                     offScreenDC2 = Graphics.FromImage(offScreenBmp2);                    
                     offScreenDC2.Clear(Color.Red);
                     clientDC2.DrawImage(offScreenBmp2, 0, 0);
+                    offScreenBmp2.Dispose();
+                    offScreenDC2.Dispose();
                 }
                 else
                 {

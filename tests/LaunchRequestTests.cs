@@ -1,4 +1,7 @@
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using RecordIt.Properties;
 using Xunit;
 
 namespace RecordIt.Tests
@@ -77,6 +80,51 @@ namespace RecordIt.Tests
 			Assert.Contains("encode=mp4\n", finish);
 			Assert.Contains("quality=high\n", finish);
 			AppData.appMode = "";
+		}
+
+		[Fact]
+		public void InLaunchModeFramesNotYetOnDiskStayUntilTheyAreSpooled()
+		{
+			Settings.Default.gestures = false;
+			UriProtocolHandler.ValidateRequestString("recordit://record?width=4&height=3&highlight=1");
+			UIController ui = TestSupport.ShowTray();
+			Session session = new Session();
+			AppData.sessionId = session.id;
+			SessionManager sessionManager = TestSupport.StartSession(session);
+			CaptureController capture = new CaptureController();
+			int[] region = { 40, 30 };
+			capture.start(region, new[] { 10, 10 }, sessionManager);
+			// The test ticks by hand.
+			System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)typeof(CaptureController).GetField("captureTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(capture);
+			timer.Stop();
+
+			// Captures that a tick starts fail while the region is empty, like captures that
+			// have not finished yet, so only the frames taken here exist.
+			capture.captureImageWhile();
+			capture.captureImageWhile();
+			region[0] = 0;
+			capture.CaptureThread(null, null);
+			// The first diff tick finds two frames in memory and none on disk.
+			capture.CaptureThread(null, null);
+			Thread.Sleep(500);
+			region[0] = 40;
+			capture.captureImageWhile();
+			capture.captureImageWhile();
+			region[0] = 0;
+			capture.CaptureThread(null, null);
+			Thread.Sleep(500);
+			Assert.Equal(0, capture.saveFailed);
+
+			// The highlight forced by the request hooked the mouse; stop releases it.
+			object listener = typeof(CaptureController).GetField("m_mouseListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(capture);
+			capture.stop();
+			Assert.False(((MouseKeyboardActivityMonitor.MouseHookListener)listener).Enabled);
+
+			TestSupport.StopPolling(sessionManager);
+			ui.Dispose();
+			Settings.Default.gestures = true;
+			AppData.appMode = "";
+			AppData.highlight = 0;
 		}
 	}
 }
