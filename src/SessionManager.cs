@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Collections.Generic;
+using System.Web;
 using System.Web.Script.Serialization;
 
 namespace RecordIt
@@ -37,8 +38,8 @@ namespace RecordIt
 			this.session = session;
 
 			// This is a blocking call made during construction. Ip and uploadController are set
-			// only when the balancer answer carries an "ip". On a WebException they stay unset and
-			// AppData.error is raised instead.
+			// only when the balancer answer carries an "ip". Without one, or on a WebException, they
+			// stay unset and AppData.error is raised instead.
 			string getLb = "http://" + AppData.recorditUrl + ":4440/api/balancer";
 			HttpWebRequest getLbReq = (HttpWebRequest)WebRequest.Create (getLb);
 			try {
@@ -46,12 +47,13 @@ namespace RecordIt
 
 				StreamReader reader = new StreamReader (response.GetResponseStream ());
 				string answer = reader.ReadToEnd ();
+				reader.Close ();
 				Console.WriteLine ("Response: {0}", answer);
 
 				JavaScriptSerializer ser = new JavaScriptSerializer ();
 				Dictionary<string, string> res = ser.Deserialize<Dictionary<string, string>>(answer);
 
-				if (res != null && res ["ip"] != null) {
+				if (res != null && res.ContainsKey ("ip") && res ["ip"] != null) {
 					Console.WriteLine ("New ip cool!");
 					Ip = res ["ip"];
 					uploadController = new UploadController (this, this.Ip); // the upload controller gets initialized
@@ -59,6 +61,8 @@ namespace RecordIt
 					// The frame list is tagged with the session id before any frame is pushed.
 					uploadController.frameList.sessionId = session.id;
 					Console.WriteLine ("> {0}", session.id);
+				} else {
+					AppData.error = "error_api_unavailable";
 				}
 			} catch(WebException e) {
 				Console.WriteLine ("Ping for final url timeout: {0}", e.Message);
@@ -102,9 +106,11 @@ namespace RecordIt
 			postData += "content_type=" + content_type + "&";
 
 			if (AppData.appMode == "placeit") {
-				postData += "callback=" + AppData.callbackUrl + "&";
-				postData += "encode=" + AppData.encode + "&";
-				postData += "quality=" + AppData.quality + "&";
+				// The launch request's values are form-encoded, so a callback with its own query
+				// arrives whole.
+				postData += "callback=" + HttpUtility.UrlEncode (AppData.callbackUrl) + "&";
+				postData += "encode=" + HttpUtility.UrlEncode (AppData.encode) + "&";
+				postData += "quality=" + HttpUtility.UrlEncode (AppData.quality) + "&";
 			}
 
 			// app_id goes last so that the body has no trailing '&'.
@@ -164,6 +170,7 @@ namespace RecordIt
 
 				StreamReader reader = new StreamReader (response.GetResponseStream ());
 				string answer = reader.ReadToEnd ();
+				reader.Close ();
 				Console.WriteLine ("Res: {0}", answer);
 
 				uploadController.checkForUploadCompletion ();
@@ -218,6 +225,7 @@ namespace RecordIt
 
 				StreamReader reader = new StreamReader (pingRes.GetResponseStream ());
 				string answer = reader.ReadToEnd ();
+				reader.Close ();
 				Console.WriteLine ("Res: {0}", answer);
 
 				JavaScriptSerializer ser = new JavaScriptSerializer ();

@@ -81,6 +81,7 @@ namespace RecordIt
 
 		string Ip;
 		bool setFinalize = true;
+		bool connectionReported = false;
 
 		public SocketController (UploadController uploadControllerDelegate, string Ip)
 		{
@@ -106,7 +107,12 @@ namespace RecordIt
 			client.MessageReceived += new ClientMessageReceivedHandler(this.MessageReceived);
 			client.SocketTransferFailed += new ClientMessageTransferErrorHandler(this.TransferError);
 			client.SocketConnectionFailed += new ClientMessageConnectionErrorHandler(this.ConnectionError);
-			clients.Add (client);
+			// A replacement takes the slot of the client it replaces, so clients[i] stays socket i.
+			if (socketIndex < clients.Count) {
+				clients [socketIndex] = client;
+			} else {
+				clients.Add (client);
+			}
 			client.StartClient (Ip);
 		}
 
@@ -130,8 +136,10 @@ namespace RecordIt
 		public void SocketConnected(IAsyncClient a)
 		{
 			connectionsCounter++;
-			// Availability is reported once, on the first connect.
-			if (connectionsCounter == 1) {
+			// Availability is reported once, on the first connect; a replacement that connects
+			// after a transfer error brings the counter back to 1 without reporting it again.
+			if (!connectionReported) {
+				connectionReported = true;
 				uploadControllerInstance.ConnectionSuccess ();
 			}
 			if (connectionsCounter < numberOfSockets) {
@@ -174,6 +182,7 @@ namespace RecordIt
 				return;
 			}
 
+			clients [socketIndex].Dispose ();
 			clients [socketIndex] = null;
 			createClientAtIndex (socketIndex);
 		}

@@ -40,7 +40,8 @@ namespace RecordIt
 		public void tryToUploadNextFrame ()
 		{
 			// At most one frame is sent per call. More follow as completions call this again.
-			if (frameList.stillHaveQueuedFramesLeft () && socketController.CanSend ()) {
+			// After ConnectionError or terminateSession socketController is null and nothing is sent.
+			if (frameList.stillHaveQueuedFramesLeft () && socketController != null && socketController.CanSend ()) {
 				Frame frame = frameList.getNext ();
 // tweak to not let a frame not be attached to any socket but being set as marked as sent
 // check if a frame was actualy sent by the send stream return
@@ -61,6 +62,8 @@ namespace RecordIt
 			// A null or empty reply counts as a failed transfer.
 			if (frameList != null && msg != null && msg != "") {
 				frameList.removeFrameAtIndex (frameNum);
+				// The retry limit counts failures since the last frame that got through.
+				retries = 0;
 				AppData.UIController.Recording_Status (frameList.getCompletedPercentage ());
 				checkForUploadCompletion ();
 			} else {
@@ -76,7 +79,6 @@ namespace RecordIt
 
 					// only retry if really has frame in the list
 					if (frameList.getFrameAt (frameIndex) != null) {
-						retries = 0;
 						frameList.getFrameAt (frameIndex).setStatusTo ("queued");
 					}
 						

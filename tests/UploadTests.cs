@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -129,14 +132,17 @@ namespace RecordIt.Tests
 			UIController ui = TestSupport.ShowTray();
 			try
 			{
-				SessionManager sessionManager = new SessionManager(new Session());
+				SessionManager sessionManager = TestSupport.StartSession(new Session());
 				UploadController upload = sessionManager.uploadController;
-				Assert.True(TestSupport.WaitUntil(() => upload.socketController.CanSend(), 5000));
 
 				upload.pushFrame(new byte[] { 7, 7, 7 });
 				Assert.True(TestSupport.WaitUntil(() => AppData.menu.recordItem.Text == "100%", 5000));
 				Assert.True(upload.frameList.noFramesLeft());
 				Assert.Equal(2, packets);
+				// The new connection took the failed one's place: socket i stays at position i.
+				FieldInfo field = typeof(SocketController).GetField("clients", BindingFlags.NonPublic | BindingFlags.Instance);
+				List<AsyncClient> clients = (List<AsyncClient>)field.GetValue(upload.socketController);
+				Assert.Equal(Enumerable.Range(0, 10), clients.Select(client => client.index));
 
 				TestSupport.StopPolling(sessionManager);
 			}
@@ -166,6 +172,58 @@ namespace RecordIt.Tests
 			Assert.Equal("error_retry_limit", AppData.error);
 
 			TestSupport.StopPolling(sessionManager);
+		}
+
+		[Fact]
+		public void FailuresOfAListedFrameAfterTheConnectionsAreGoneEndTheUploadAtTheFiftieth()
+		{
+			SessionManager sessionManager = TestSupport.StartSession(new Session());
+			UploadController upload = sessionManager.uploadController;
+			upload.frameList.addFrame(new byte[] { 1 });
+			upload.ConnectionError("lost");
+			AppData.error = "";
+
+			// Each failure queues the frame again; with no connection left nothing sends it.
+			for (int i = 0; i < 49; i++)
+			{
+				upload.frameTransferError("lost", 0);
+			}
+			Assert.Equal("", AppData.error);
+			upload.frameTransferError("lost", 0);
+			Assert.Equal("error_retry_limit", AppData.error);
+
+			TestSupport.StopPolling(sessionManager);
+		}
+
+		[Fact]
+		public void ABalancerAnswerWithoutAnIpEndsTheSessionWithTheApiError()
+		{
+			// A balancer of its own on another loopback address, at the balancer's port.
+			HttpListener balancer = new HttpListener();
+			balancer.Prefixes.Add("http://127.0.0.3:4440/");
+			balancer.Start();
+			new Thread(() =>
+			{
+				HttpListenerContext context = balancer.GetContext();
+				byte[] answer = Encoding.ASCII.GetBytes("{\"busy\":\"yes\"}");
+				context.Response.OutputStream.Write(answer, 0, answer.Length);
+				context.Response.Close();
+			}) { IsBackground = true }.Start();
+
+			string url = AppData.recorditUrl;
+			AppData.recorditUrl = "127.0.0.3";
+			AppData.error = "";
+			try
+			{
+				SessionManager sessionManager = new SessionManager(new Session());
+				Assert.Null(sessionManager.uploadController);
+				Assert.Equal("error_api_unavailable", AppData.error);
+			}
+			finally
+			{
+				AppData.recorditUrl = url;
+				balancer.Stop();
+			}
 		}
 	}
 }
