@@ -89,7 +89,7 @@ namespace RecordIt {
 				DateTime newDate              = DateTime.Parse(recordingDate);
 				String recordingLink          = matchLink.Groups[1].ToString();
 
-				String newDateModified        = newDate.ToString("MMMM dd, yyyy H:mm tt");
+				String newDateModified        = newDate.ToString("MMMM dd, yyyy h:mm tt");
 
 				subitem								= new ToolStripMenuItem();
 				subitem.AutoSize					= true;
@@ -113,7 +113,7 @@ namespace RecordIt {
 			DateTime newDate              = DateTime.Parse(recordingDate);
 			String recordingLink          = matchLink.Groups[1].ToString();
 
-			String newDateModified        = newDate.ToString("MMMM dd, yyyy H:mm tt");
+			String newDateModified        = newDate.ToString("MMMM dd, yyyy h:mm tt");
 
 			subitem                               = new ToolStripMenuItem();
 			subitem.AutoSize                      = true;

@@ -178,8 +178,10 @@ namespace RecordIt {
 
 			captureController               = new CaptureController();
 
-			// Checks the shared response and error flags every 100 ms on the UI thread.
+			// Checks the shared response and error flags every 100 ms on the UI thread. The handler
+			// is taken off first, so a later recording in this run does not add it twice.
 			tmptimer.Interval               = 100;
+			tmptimer.Tick                   -= Response_Monitor;
 			tmptimer.Tick                   += Response_Monitor;
 			tmptimer.Start();
 		}
@@ -294,7 +296,7 @@ namespace RecordIt {
 
 			v_shortlink                       = obj_session.Values.ElementAt(1).ToString();
 			v_date                            = obj_session.Values.ElementAt(8).ToString();
-			v_datemodified                    = DateTime.Parse(v_date).ToString("MMMM dd, yyyy H:mm tt");
+			v_datemodified                    = DateTime.Parse(v_date).ToString("MMMM dd, yyyy h:mm tt");
 
 			// History format: entries of "date%link" joined by '|', oldest first. For example,
 			// "D1%a" becomes "D1%a|D2%b" after the next recording.
@@ -338,6 +340,7 @@ namespace RecordIt {
 
 			// Returns to idle 4 seconds after success.
 			tmptimer2.Interval  = 4000;
+			tmptimer2.Tick      -= Reset;
 			tmptimer2.Tick      += Reset;
 			tmptimer2.Start();
 		}
@@ -377,6 +380,7 @@ namespace RecordIt {
 			AppData.highlight = 0;
 
 			tmptimer2.Interval  = 4000;
+			tmptimer2.Tick -= Reset;
 			tmptimer2.Tick += Reset;
 			tmptimer2.Start();
 		}

@@ -20,7 +20,7 @@ namespace RecordIt.Tests
 
 			ToolStripItem[] recent = menu.recordingsItem.DropDownItems.Cast<ToolStripItem>().ToArray();
 			Assert.Equal(new[] { "second", "first" }, recent.Select(item => item.Name));
-			Assert.Equal(DateTime.Parse("2026-03-04T11:30:00Z").ToString("MMMM dd, yyyy H:mm tt") + " (second)", recent[0].Text);
+			Assert.Equal(DateTime.Parse("2026-03-04T11:30:00Z").ToString("MMMM dd, yyyy h:mm tt") + " (second)", recent[0].Text);
 			Settings.Default.recordings = "";
 		}
 
