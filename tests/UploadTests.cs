@@ -155,44 +155,35 @@ namespace RecordIt.Tests
 		}
 
 		[Fact]
-		public void FailuresOfAFrameNoLongerListedEndTheUploadAtTheFiftieth()
+		public void FailuresOfAFrameEndTheUploadAtTheFiftiethWhetherItIsStillListedOrNot()
 		{
-			SessionManager sessionManager = TestSupport.StartSession(new Session());
-			UploadController upload = sessionManager.uploadController;
-			upload.frameList.addFrame(new byte[] { 1 });
-			upload.frameList.removeFrameAtIndex(0);
-			AppData.error = "";
-
-			for (int i = 0; i < 49; i++)
+			// A frame no longer listed, and a listed one that each failure queues again but that
+			// nothing resends once the connections are gone.
+			foreach (bool listed in new[] { false, true })
 			{
+				SessionManager sessionManager = TestSupport.StartSession(new Session());
+				UploadController upload = sessionManager.uploadController;
+				upload.frameList.addFrame(new byte[] { 1 });
+				if (listed)
+				{
+					upload.ConnectionError("lost");
+				}
+				else
+				{
+					upload.frameList.removeFrameAtIndex(0);
+				}
+				AppData.error = "";
+
+				for (int i = 0; i < 49; i++)
+				{
+					upload.frameTransferError("lost", 0);
+				}
+				Assert.Equal("", AppData.error);
 				upload.frameTransferError("lost", 0);
+				Assert.Equal("error_retry_limit", AppData.error);
+
+				TestSupport.StopPolling(sessionManager);
 			}
-			Assert.Equal("", AppData.error);
-			upload.frameTransferError("lost", 0);
-			Assert.Equal("error_retry_limit", AppData.error);
-
-			TestSupport.StopPolling(sessionManager);
-		}
-
-		[Fact]
-		public void FailuresOfAListedFrameAfterTheConnectionsAreGoneEndTheUploadAtTheFiftieth()
-		{
-			SessionManager sessionManager = TestSupport.StartSession(new Session());
-			UploadController upload = sessionManager.uploadController;
-			upload.frameList.addFrame(new byte[] { 1 });
-			upload.ConnectionError("lost");
-			AppData.error = "";
-
-			// Each failure queues the frame again; with no connection left nothing sends it.
-			for (int i = 0; i < 49; i++)
-			{
-				upload.frameTransferError("lost", 0);
-			}
-			Assert.Equal("", AppData.error);
-			upload.frameTransferError("lost", 0);
-			Assert.Equal("error_retry_limit", AppData.error);
-
-			TestSupport.StopPolling(sessionManager);
 		}
 
 		[Fact]
