@@ -12,12 +12,12 @@ namespace RecordIt {
 			Application.ThreadException += new ThreadExceptionEventHandler(ApplicationThreadException);
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomainOnUnhandledException);
 
-			bool userHasAnotherInstanceRunning;
+			bool createdNew;
 			// The out flag is true when this process created the mutex. A false value therefore
-			// means another instance owns it, despite the variable name.
-			var mutex = new Mutex(true, "RecordIt", out userHasAnotherInstanceRunning);
+			// means another instance owns it.
+			var mutex = new Mutex(true, "RecordIt", out createdNew);
 
-			if (!userHasAnotherInstanceRunning) {
+			if (!createdNew) {
 				if (args.Length > 0) {
 					// Arguments are joined with '|' and handed to the running instance, then this
 					// process exits.

@@ -23,9 +23,8 @@ namespace RecordIt {
 		SuperNotifyIcon ni = new SuperNotifyIcon();
 		System.Windows.Forms.Timer iconTimer = new System.Windows.Forms.Timer();
 		System.Windows.Forms.Timer spinnerTimer = new System.Windows.Forms.Timer();
-		System.Windows.Forms.Timer tmptimer = new System.Windows.Forms.Timer();
-		System.Windows.Forms.Timer tmptimer2 = new System.Windows.Forms.Timer();
-		System.Windows.Forms.Timer tmptimer3 = new System.Windows.Forms.Timer();
+		System.Windows.Forms.Timer responseTimer = new System.Windows.Forms.Timer();
+		System.Windows.Forms.Timer resetTimer = new System.Windows.Forms.Timer();
 		private int[] coordinates;
 		private int[] dimensions;
 		ResourceManager rm = new ResourceManager("RecordIt.Properties.Resources", Assembly.GetExecutingAssembly());
@@ -180,10 +179,10 @@ namespace RecordIt {
 
 			// Checks the shared response and error flags every 100 ms on the UI thread. The handler
 			// is taken off first, so a later recording in this run does not add it twice.
-			tmptimer.Interval               = 100;
-			tmptimer.Tick                   -= Response_Monitor;
-			tmptimer.Tick                   += Response_Monitor;
-			tmptimer.Start();
+			responseTimer.Interval          = 100;
+			responseTimer.Tick              -= Response_Monitor;
+			responseTimer.Tick              += Response_Monitor;
+			responseTimer.Start();
 		}
 
 		/// <summary>
@@ -217,7 +216,7 @@ namespace RecordIt {
 			// Each message is consumed by clearing AppData.response, so it is handled once.
 			if (!String.IsNullOrEmpty(AppData.response) && AppData.response == "OK") {
 				AppData.response = "";
-				tmptimer.Stop();
+				responseTimer.Stop();
 				Recording_Success();
 			}
 			// Capture starts only after the socket server reports it is available, not when the
@@ -237,19 +236,19 @@ namespace RecordIt {
 				// AppData.error untouched.
 				if (AppData.error == "error_retry_limit" || AppData.error == "error_api_unavailable" || AppData.error == "error_socketserver_unavailable") {
 					AppData.error = "";
-					tmptimer.Stop();
+					responseTimer.Stop();
 					Recording_Fail();
 				}
 			}
 		}
 
 		private void To_Success(object sender, EventArgs e) {
-			tmptimer.Stop();
+			responseTimer.Stop();
 			Recording_Success();
 		}
 
 		private void Reset(object sender, EventArgs e) {
-			tmptimer2.Stop();
+			resetTimer.Stop();
 			AppData.appState = "idle";
 			ni.Icon = Resources.Recordit_Idle;
 		}
@@ -339,10 +338,10 @@ namespace RecordIt {
 			AppData.highlight   = 0;
 
 			// Returns to idle 4 seconds after success.
-			tmptimer2.Interval  = 4000;
-			tmptimer2.Tick      -= Reset;
-			tmptimer2.Tick      += Reset;
-			tmptimer2.Start();
+			resetTimer.Interval = 4000;
+			resetTimer.Tick     -= Reset;
+			resetTimer.Tick     += Reset;
+			resetTimer.Start();
 		}
 
 		public void Recording_Fail() {
@@ -379,10 +378,10 @@ namespace RecordIt {
 			}
 			AppData.highlight = 0;
 
-			tmptimer2.Interval  = 4000;
-			tmptimer2.Tick -= Reset;
-			tmptimer2.Tick += Reset;
-			tmptimer2.Start();
+			resetTimer.Interval = 4000;
+			resetTimer.Tick -= Reset;
+			resetTimer.Tick += Reset;
+			resetTimer.Start();
 		}
 	}
 }
