@@ -15,8 +15,8 @@ namespace RecordIt
 	class SessionManager
 	{
 
-		System.Timers.Timer tmr = new System.Timers.Timer();
-		System.Timers.Timer tmr2 = new System.Timers.Timer();
+		System.Timers.Timer pingTimer = new System.Timers.Timer();
+		System.Timers.Timer readyTimer = new System.Timers.Timer();
 		Session session;
 		public UploadController uploadController;
 
@@ -84,26 +84,18 @@ namespace RecordIt
 			Console.WriteLine ("finalize " + AppData.metadata);
 			// AppData.metadata is added to the counted frames: for example, 120 listed frames plus
 			// metadata 3 sends total_frames=123.
-			int total_frames = uploadController.frameList.getTotalFrames () + (int) AppData.metadata;
-			int fps = session.fps;
-			int width = session.width;
-			int height = session.height;
-			bool is_from_retina = session.is_from_retina;
-			string app_version = session.app_version;
-			string app_id = session.app_id;
-			bool is_diff = session.is_diff;
-			string content_type = session.content_type;
+			int total_frames = uploadController.frameList.getTotalFrames () + AppData.metadata;
 			string postData = "";
 			postData += "total_frames=" + total_frames + "&";
-			postData += "fps=" + fps +"&";
-			postData += "width=" + width + "&";
-			postData += "height=" + height + "&";
+			postData += "fps=" + session.fps +"&";
+			postData += "width=" + session.width + "&";
+			postData += "height=" + session.height + "&";
 			// This value is lowercased to "true"/"false". is_diff below goes through bool.ToString
 			// unchanged, as "True"/"False".
-			postData += "is_from_retina=" + is_from_retina.ToString().ToLower() + "&";
-			postData += "app_version=" + app_version + "&";
-			postData += "is_diff=" + is_diff + "&";
-			postData += "content_type=" + content_type + "&";
+			postData += "is_from_retina=" + session.is_from_retina.ToString().ToLower() + "&";
+			postData += "app_version=" + session.app_version + "&";
+			postData += "is_diff=" + session.is_diff + "&";
+			postData += "content_type=" + session.content_type + "&";
 
 			if (AppData.appMode == "placeit") {
 				// The launch request's values are form-encoded, so a callback with its own query
@@ -114,7 +106,7 @@ namespace RecordIt
 			}
 
 			// app_id goes last so that the body has no trailing '&'.
-			postData += "app_id=" + app_id;
+			postData += "app_id=" + session.app_id;
 
 
 			var data = Encoding.ASCII.GetBytes (postData);
@@ -204,16 +196,16 @@ namespace RecordIt
 		public void startPingSequence() {
 			if (notPingingYet) {
 				notPingingYet = false;
-				tmr.Interval = 5000;
-				tmr.Elapsed += new System.Timers.ElapsedEventHandler (this.pingFinalUrl);
-				tmr.Start ();
+				pingTimer.Interval = 5000;
+				pingTimer.Elapsed += new System.Timers.ElapsedEventHandler (this.pingFinalUrl);
+				pingTimer.Start ();
 			}
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread every 5 s. A "ready" status hands over to tmr2. The check
-		/// runs before the increment, so the 62nd non-ready answer (about 310 s) raises the error.
-		/// The 7th failed request does the same.
+		/// Runs on a thread-pool thread every 5 s. A "ready" status hands over to readyTimer. The
+		/// check runs before the increment, so the 62nd non-ready answer (about 310 s) raises the
+		/// error. The 7th failed request does the same.
 		/// </summary>
 		public void pingFinalUrl(object source, System.Timers.ElapsedEventArgs e) {
 			Console.WriteLine ("Ping...");
@@ -233,18 +225,18 @@ namespace RecordIt
 
 				if (res != null && res["status"] != null && res["status"] == "ready") {
 					Console.WriteLine ("Status Ready!!!");
-					this.tmr.Stop ();
+					this.pingTimer.Stop ();
 
-					// tmr2 delays the "OK" signal by pingStatusCheckInterval (2 s).
-					tmr2.Interval = pingStatusCheckInterval;
-					tmr2.Elapsed += new System.Timers.ElapsedEventHandler (this.WaitToSend);
-					tmr2.Start ();
+					// readyTimer delays the "OK" signal by pingStatusCheckInterval (2 s).
+					readyTimer.Interval = pingStatusCheckInterval;
+					readyTimer.Elapsed += new System.Timers.ElapsedEventHandler (this.WaitToSend);
+					readyTimer.Start ();
 				} else {
 					if (pingStatus > pingStatusRetries) {
 						Console.WriteLine ("Video wasn't ready for a long time");
 						AppData.error = "error_api_unavailable";
-						tmr2.Stop ();
-						tmr.Stop ();
+						readyTimer.Stop ();
+						pingTimer.Stop ();
 					}
 					pingStatus++;
 				}
@@ -253,8 +245,8 @@ namespace RecordIt
 				if (pingRetryToken > pingRetries) {
 					Console.WriteLine ("Ping for final url timeout: {0}", ex.Message);
 					AppData.error = "error_api_unavailable";
-					tmr2.Stop ();
-					tmr.Stop ();
+					readyTimer.Stop ();
+					pingTimer.Stop ();
 				}
 
 				pingRetryToken++;
@@ -263,10 +255,10 @@ namespace RecordIt
 
 
 		/// <summary>
-		/// Stops tmr2 first so that the signal is set only once.
+		/// Stops readyTimer first so that the signal is set only once.
 		/// </summary>
 		private void WaitToSend(Object sender, EventArgs e) {
-			tmr2.Stop ();
+			readyTimer.Stop ();
 			AppData.response = "OK";
 		}
 	}

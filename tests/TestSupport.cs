@@ -108,7 +108,7 @@ namespace RecordIt.Tests
 		/// </summary>
 		public static void StopPolling(SessionManager sessionManager)
 		{
-			foreach (string timer in new[] { "tmr", "tmr2" })
+			foreach (string timer in new[] { "pingTimer", "readyTimer" })
 			{
 				FieldInfo field = typeof(SessionManager).GetField(timer, BindingFlags.NonPublic | BindingFlags.Instance);
 				((System.Timers.Timer)field.GetValue(sessionManager)).Stop();
