@@ -57,7 +57,7 @@ namespace RecordIt {
 		public static string callbackUrl;
 		public static string encode;
 		public static string quality;
-		public static int metadata;
+		public static int unsentFrames;
 
 		public static string recorditIp;
 

@@ -23,8 +23,8 @@ namespace RecordIt
     /// <summary>
     /// Captures a screen region on a WinForms timer, overlays the cursor or a tinted highlight, and
     /// sends the first frame whole and every later frame as a difference from the one before it.
-    /// Frames are kept in metadata, keyed by capture index starting at 1. In "placeit" mode they
-    /// are spooled to PNG files first and diffed from disk.
+    /// Frames are kept in the frames dictionary, keyed by capture index starting at 1. In
+    /// "placeit" mode they are spooled to PNG files first and diffed from disk.
     /// </summary>
     class CaptureController
     {
@@ -67,7 +67,7 @@ namespace RecordIt
         /// </summary>
         int imagesDiffing = 0;
         /// <summary>
-        /// The count of captures in progress. It is added back in when AppData.metadata is
+        /// The count of captures in progress. It is added back in when AppData.unsentFrames is
         /// estimated in placeit mode.
         /// </summary>
         int imagesCapturing = 0;
@@ -93,7 +93,7 @@ namespace RecordIt
         /// Frames waiting to be sent, keyed by capture index. Entries are removed once they are no
         /// longer needed as the base of a later diff.
         /// </summary>
-        private Dictionary<int, System.Drawing.Image> metadata = new Dictionary<int, System.Drawing.Image>();
+        private Dictionary<int, System.Drawing.Image> frames = new Dictionary<int, System.Drawing.Image>();
         /// <summary>
         /// Held while a capture thread stores a frame, while the first frame is copied and for the
         /// whole of each diff thread.
@@ -102,7 +102,7 @@ namespace RecordIt
         /// <summary>
         /// In placeit mode, maps a capture index to the PNG file that holds that frame.
         /// </summary>
-        private Dictionary<int, string> metadisk = new Dictionary<int, string>();
+        private Dictionary<int, string> framePaths = new Dictionary<int, string>();
         
         int imagesCaptured = 0;
 
@@ -196,7 +196,7 @@ namespace RecordIt
             }
             this.dimensions = captureDimensions;
             this.coordinates = captureCoordinates;
-            this.SM = sessionManager;
+            this.sessionManager = sessionManager;
 
             this.swt.Reset();
             this.swt.Start();
@@ -313,7 +313,7 @@ namespace RecordIt
 
             byte[] image1 = imageToByteArray(g);
 
-            SM.pushFrame(image1);
+            sessionManager.pushFrame(image1);
 
             g.Dispose();
             h.Dispose();
@@ -344,7 +344,7 @@ namespace RecordIt
             mouse_event(MOUSEEVENTF_LEFTUP, xpos, ypos, 0, 0);
         }
 
-        private SessionManager SM;
+        private SessionManager sessionManager;
 
         /// <summary>
         /// Timer tick, on the UI thread. It enforces the frame limit, starts one capture thread per
@@ -390,19 +390,19 @@ namespace RecordIt
             }
 
             //I need to pass down to trash the first image always.
-            if (metadata.Count > 1)
+            if (frames.Count > 1)
             {
-                // The first frame is sent whole as a clone, while frame 1 stays in metadata to
+                // The first frame is sent whole as a clone, while frame 1 stays in frames to
                 // serve as the base for the first diff.
                 if (imageCounter == 1)
                 {
                     Bitmap first;
                     lock (frameLock)
                     {
-                        first = (Bitmap)metadata[1].Clone();
+                        first = (Bitmap)frames[1].Clone();
                     }
                     byte[] bytes = imageToByteArray(first);
-                    SM.pushFrame(bytes);
+                    sessionManager.pushFrame(bytes);
                     first.Dispose();
                     imageCounter++;
                     imagesSent++;
@@ -422,23 +422,23 @@ namespace RecordIt
                                 // Placeit first spools any frame not yet written to disk. At least
                                 // two frames stay in memory, and the isSaving flag keeps one save
                                 // running at a time.
-                                if (imagesCaptured > imagesToDisk && metadata.Count > 2)
+                                if (imagesCaptured > imagesToDisk && frames.Count > 2)
                                 {
                                     if(!isSaving)
                                     {
                                         try
                                         {
                                             isSaving = true;
-                                            metadata[imagesToDisk + 1].Save(systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png", ImageFormat.Png);
-                                            metadisk.Add(imagesToDisk + 1, systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png");
-                                            if (metadata.Count > 2)
+                                            frames[imagesToDisk + 1].Save(systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png", ImageFormat.Png);
+                                            framePaths.Add(imagesToDisk + 1, systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png");
+                                            if (frames.Count > 2)
                                             {
-                                                metadata.Remove(imagesToDisk + 1);
+                                                frames.Remove(imagesToDisk + 1);
                                             }
                                             imagesToDisk++;
                                             // An estimate of the frames still pending, exposed
                                             // through AppData.
-                                            AppData.metadata = ((imagesCaptured + imagesCapturing - 1) - 2) - 1;
+                                            AppData.unsentFrames = ((imagesCaptured + imagesCapturing - 1) - 2) - 1;
                                             isSaving = false;
                                             GC.Collect();
                                         }
@@ -459,8 +459,8 @@ namespace RecordIt
                                         {
                                             imagesDiffing++;
 
-                                            Bitmap ti = (Bitmap)Bitmap.FromFile(metadisk[placeitDiffedCounter]);
-                                            Bitmap tc = (Bitmap)Bitmap.FromFile(metadisk[placeitDiffedCounter + 1]);
+                                            Bitmap ti = (Bitmap)Bitmap.FromFile(framePaths[placeitDiffedCounter]);
+                                            Bitmap tc = (Bitmap)Bitmap.FromFile(framePaths[placeitDiffedCounter + 1]);
 
                                             diffImagePlace(ti, tc);
 
@@ -473,9 +473,9 @@ namespace RecordIt
                                     } else if (!this.allowCapture)
                                     {
                                         // Once capture has stopped and every spooled pair is sent,
-                                        // the unsaved frame is dropped so metadata can fall to one
+                                        // the unsaved frame is dropped so frames can fall to one
                                         // entry; while capturing it still has to be spooled.
-                                        this.metadata.Remove(imagesToDisk + 1);
+                                        this.frames.Remove(imagesToDisk + 1);
                                     }
                                 }
                             }
@@ -490,16 +490,16 @@ namespace RecordIt
                                     // after the one that diff was using.
                                     if (imagesDiffing == 1 && frameBack > 1)
                                     {
-                                        Bitmap clone1 = (Bitmap)metadata[imagesSent + 1].Clone();
-                                        Bitmap clone2 = (Bitmap)metadata[imagesSent + 2].Clone();
+                                        Bitmap clone1 = (Bitmap)frames[imagesSent + 1].Clone();
+                                        Bitmap clone2 = (Bitmap)frames[imagesSent + 2].Clone();
                                         diffImage(clone1, clone2);
                                         clone1.Dispose();
                                         clone2.Dispose();
                                     }
                                     else if (imagesDiffing == 0)
                                     {
-                                        Bitmap clone1 = (Bitmap)metadata[imagesSent].Clone();
-                                        Bitmap clone2 = (Bitmap)metadata[imagesSent + 1].Clone();
+                                        Bitmap clone1 = (Bitmap)frames[imagesSent].Clone();
+                                        Bitmap clone2 = (Bitmap)frames[imagesSent + 1].Clone();
                                         diffImage(clone1, clone2);
                                         clone1.Dispose();
                                         clone2.Dispose();
@@ -516,7 +516,7 @@ namespace RecordIt
                             //Case of the last image
                             if (!this.allowCapture)
                             {
-                                this.metadata.Remove(this.imagesSent);
+                                this.frames.Remove(this.imagesSent);
                             }
                         }
                         return;
@@ -620,7 +620,7 @@ namespace RecordIt
             // The stored frame is a clone, so disposing the captured bitmap below does not affect
             // it.
             Bitmap ng = g.Clone() as Bitmap;
-            metadata.Add(imagesCaptured, (Image)ng);
+            frames.Add(imagesCaptured, ng);
 
             g.Dispose();
             h.Dispose();
@@ -704,11 +704,11 @@ namespace RecordIt
                 h.Save();
 
                 Bitmap ng = g.Clone() as Bitmap;
-                // Overlapping captures and the diff threads share metadata and the counters
+                // Overlapping captures and the diff threads share frames and the counters
                 // through frameLock; the frame is stored before it is counted.
                 lock (frameLock)
                 {
-                    metadata.Add(imagesCaptured + 1, (Image)ng);
+                    frames.Add(imagesCaptured + 1, ng);
                     imagesCaptured++;
                 }
                 g.Dispose();
@@ -751,7 +751,7 @@ namespace RecordIt
             Bitmap diffBitmap = ImageTool.GetDifferenceImage(bi, ic);
             byte[] image1 = imageToByteArray(diffBitmap);
 
-            this.SM.pushFrame(image1);
+            this.sessionManager.pushFrame(image1);
 
             diffBitmap.Dispose();
 
@@ -761,7 +761,7 @@ namespace RecordIt
         }
         /// <summary>
         /// Sends the difference between two consecutive frames. It then drops the older of the two
-        /// from metadata, because only the newer one is needed as the next base.
+        /// from frames, because only the newer one is needed as the next base.
         /// </summary>
         public void diffImage(Bitmap bi, Bitmap ic)
         {
@@ -770,13 +770,13 @@ namespace RecordIt
             Bitmap diffBitmap = ImageTool.GetDifferenceImage(bi, ic);
             byte[] image1 = imageToByteArray(diffBitmap);
 
-            this.SM.pushFrame(image1);
+            this.sessionManager.pushFrame(image1);
 
             diffBitmap.Dispose();
 
             this.imagesSent++;
 
-            this.metadata.Remove(imagesSent - 1);
+            this.frames.Remove(imagesSent - 1);
 
             this.imagesDiffing--;
 
@@ -784,10 +784,10 @@ namespace RecordIt
             {
                 // Reports the frames still waiting to be sent, excluding any being diffed and the
                 // retained base frame.
-                AppData.metadata = (this.metadata.Count + 1) - imagesDiffing - 1; ;
+                AppData.unsentFrames = (this.frames.Count + 1) - imagesDiffing - 1; ;
             } else
             {
-                AppData.metadata = this.metadata.Count - imagesDiffing - 1; ;
+                AppData.unsentFrames = this.frames.Count - imagesDiffing - 1; ;
             }
         }
         #region Utils

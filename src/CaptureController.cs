@@ -65,7 +65,7 @@ namespace RecordIt
         private int clickAnimation = 0;
 
         //session management instance
-        private SessionManager SM;
+        private SessionManager sessionManager;
 
         //frame data                   
         private int[] dimensions = new int[2];
@@ -76,7 +76,7 @@ namespace RecordIt
         /// </summary>
         private int imageCounter = 1;
         /// <summary>
-        /// imagesCaptured is also the key of the newest frame in metadata, so keys start at 1.
+        /// imagesCaptured is also the key of the newest frame in frames, so keys start at 1.
         /// imagesSent includes the whole first frame.
         /// </summary>
         private int imagesCaptured = 0;
@@ -167,7 +167,7 @@ namespace RecordIt
             coordinates = captureCoordinates;
 
             //get session manager
-            SM = sessionManager;
+            this.sessionManager = sessionManager;
 
             //initialize and start benchmark
             swt.Reset();
@@ -226,7 +226,7 @@ namespace RecordIt
                 catch { }
             }
             
-            // The timer is not stopped here. CaptureThread stops it once metadata holds at most
+            // The timer is not stopped here. CaptureThread stops it once frames holds at most
             // one frame.
             allowCapture = false;
         }
@@ -295,7 +295,7 @@ namespace RecordIt
             //push current image byte array to session frame buffer
             byte[] imgData = imageToByteArray(img);
             // This path pushes complete frames with no diffing.
-            SM.pushFrame(imgData);
+            sessionManager.pushFrame(imgData);
 
             //dispose capture
             img.Dispose();
@@ -373,8 +373,8 @@ namespace RecordIt
 
             }
 
-            //once metadata reaches the required capture intervals
-            if (metadata.Count > 1)
+            //once frames reaches the required capture intervals
+            if (frames.Count > 1)
             {
                 //1) capture interval -> first: capture, second diff
                 if (imageCounter == 1)
@@ -383,14 +383,14 @@ namespace RecordIt
                     Bitmap c1;
                     lock (frameLock)
                     {
-                        c1 = (System.Drawing.Bitmap)metadata[1].Clone();
+                        c1 = (System.Drawing.Bitmap)frames[1].Clone();
                     }
 
                     //save clone to frame buffer
                     byte[] imgData = imageToByteArray(c1);
                     // The first frame goes out whole as the base for the later differences. It
-                    // stays in metadata as the first frame of the first diff pair.
-                    SM.pushFrame(imgData);
+                    // stays in frames as the first frame of the first diff pair.
+                    sessionManager.pushFrame(imgData);
                     c1.Dispose();
 
                     //advance counters
@@ -401,7 +401,7 @@ namespace RecordIt
                 {
                     //2) all other intervals: capture and diff
                     //diff once there are at least two frames, executes parallel to ongoing capture
-                    ThreadStart time = new ThreadStart(() =>
+                    ThreadStart diff = new ThreadStart(() =>
                     {
                         // Only acts while captured frames remain unsent.
                         if(imagesCaptured > imagesSent)
@@ -409,7 +409,7 @@ namespace RecordIt
                             if (AppData.appMode == "placeit")
                             {
                                 //if there's one image ready for sending - save it instead
-                                if (imagesCaptured > imagesToDisk && metadata.Count > 2)
+                                if (imagesCaptured > imagesToDisk && frames.Count > 2)
                                 {
                                     // isSaving lets only one save run at a time in this mode.
                                     if (!isSaving)
@@ -419,17 +419,17 @@ namespace RecordIt
                                             isSaving = true;
 
                                             //send it to the temp files
-                                            metadata[imagesToDisk + 1].Save(systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png", System.Drawing.Imaging.ImageFormat.Png);
+                                            frames[imagesToDisk + 1].Save(systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png", System.Drawing.Imaging.ImageFormat.Png);
 
                                             //register its path in the disk dictionary
-                                            metadisk.Add(imagesToDisk + 1, systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png");
+                                            framePaths.Add(imagesToDisk + 1, systemPath + @"\recordit\" + AppData.sessionId + @"\" + "tmp-" + imagesToDisk + 1 + ".png");
 
                                             // Frame imagesToDisk + 1 leaves RAM only after its
                                             // file is written and its path registered, so the disk
                                             // diff can read it back.
-                                            if(metadata.Count > 2){
+                                            if(frames.Count > 2){
                                                 //free up RAM
-                                                metadata.Remove(imagesToDisk + 1);
+                                                frames.Remove(imagesToDisk + 1);
                                             }
                                             
 
@@ -437,7 +437,7 @@ namespace RecordIt
                                             imagesToDisk += 1;
 
                                             //update progress value
-                                            AppData.metadata = imagesCaptured + imagesCapturing - 1 - 2 - 1;
+                                            AppData.unsentFrames = imagesCaptured + imagesCapturing - 1 - 2 - 1;
 
                                             isSaving = false;
 
@@ -480,11 +480,11 @@ namespace RecordIt
                                             imagesDiffing += 1;
 
                                             //load two consecutive images for diffing from disk
-                                            Bitmap c1 = (Bitmap)Bitmap.FromFile(metadisk[placeitDiffedCounter]);
+                                            Bitmap c1 = (Bitmap)Bitmap.FromFile(framePaths[placeitDiffedCounter]);
                                             // Bitmap.FromFile keeps each file open until the
                                             // bitmap is disposed, so both are disposed right after
                                             // the diff.
-                                            Bitmap c2 = (Bitmap)Bitmap.FromFile(metadisk[placeitDiffedCounter + 1]);
+                                            Bitmap c2 = (Bitmap)Bitmap.FromFile(framePaths[placeitDiffedCounter + 1]);
                                             //send them to diffing 
                                             diffImagePlace(c1, c2);
                                             //dispose
@@ -500,17 +500,17 @@ namespace RecordIt
                                     else if (allowCapture == false)
                                     {
                                         // Once capture has stopped and every spooled pair is sent,
-                                        // the unsaved frame is dropped so metadata can fall to one
+                                        // the unsaved frame is dropped so frames can fall to one
                                         // entry; while capturing it still has to be spooled.
                                         // Dictionary.Remove on a missing key returns false and
                                         // does not throw.
-                                        metadata.Remove(imagesToDisk + 1);
+                                        frames.Remove(imagesToDisk + 1);
                                     }
                                 }
                             }
                             else
                             {
-                                // A frame missing from metadata throws KeyNotFoundException, which
+                                // A frame missing from frames throws KeyNotFoundException, which
                                 // is caught and counted below.
                                 try
                                 {
@@ -523,8 +523,8 @@ namespace RecordIt
                                         // Only reached when an earlier diff failed midway: with at
                                         // least two frames queued, this diffs the pair one ahead of
                                         // imagesSent.
-                                        Bitmap c1 = (System.Drawing.Bitmap)metadata[imagesSent + 1].Clone();
-                                        Bitmap c2 = (System.Drawing.Bitmap)metadata[imagesSent + 2].Clone();
+                                        Bitmap c1 = (System.Drawing.Bitmap)frames[imagesSent + 1].Clone();
+                                        Bitmap c2 = (System.Drawing.Bitmap)frames[imagesSent + 2].Clone();
 
                                         //send them to diffing 
                                         diffImage(c1, c2);
@@ -539,8 +539,8 @@ namespace RecordIt
                                         // Normal case: with imagesSent 1 this diffs frames 1 and
                                         // 2. diffImage then raises imagesSent to 2 and drops frame
                                         // 1.
-                                        Bitmap c1 = (System.Drawing.Bitmap)metadata[imagesSent].Clone();
-                                        Bitmap c2 = (System.Drawing.Bitmap)metadata[imagesSent + 1].Clone();
+                                        Bitmap c1 = (System.Drawing.Bitmap)frames[imagesSent].Clone();
+                                        Bitmap c2 = (System.Drawing.Bitmap)frames[imagesSent + 1].Clone();
 
                                         //send them to diffing 
                                         diffImage(c1, c2);
@@ -570,12 +570,12 @@ namespace RecordIt
                         else
                         {
                             // Once capture is stopped and everything is sent, the last sent frame
-                            // is dropped so metadata can fall to one entry and the end branch
+                            // is dropped so frames can fall to one entry and the end branch
                             // below runs.
                             if (allowCapture == false)
                             {
                                 //discard the last imaeg
-                                metadata.Remove(imagesSent);
+                                frames.Remove(imagesSent);
                             }
                         }
                     });
@@ -583,7 +583,7 @@ namespace RecordIt
                     // One diff thread per tick, running alongside the capture threads. Under
                     // frameLock the diffs run one at a time, so they reach the session in frame
                     // order, and each finds imagesDiffing at 0.
-                    new Thread(() => { lock (frameLock) { time(); } }) { Name = "threadDiffing" }.Start();
+                    new Thread(() => { lock (frameLock) { diff(); } }) { Name = "threadDiffing" }.Start();
 
                     //adjust this counter so that it stays within parameters
                     imageCounter += 1;
@@ -593,7 +593,7 @@ namespace RecordIt
             //end of acquisition routine
             else
             {
-                // Reached when metadata holds at most one frame. After stop that ends the
+                // Reached when frames holds at most one frame. After stop that ends the
                 // recording and tells the upload controller it is finished.
                 if (allowCapture == false)
                 {
@@ -679,7 +679,7 @@ namespace RecordIt
 
             //add to dictionary so that it can be diffed
             Bitmap b = beforePipe.Clone() as Bitmap;
-            metadata.Add(imagesCaptured, b);
+            frames.Add(imagesCaptured, b);
 
             //dispose capture
             beforePipe.Dispose();
@@ -767,11 +767,11 @@ namespace RecordIt
 
                 //add to dictionary so that it can be diffed
                 Bitmap b = beforePipe.Clone() as Bitmap;
-                // Overlapping captures and the diff threads share metadata and the counters
+                // Overlapping captures and the diff threads share frames and the counters
                 // through frameLock; the frame is stored before it is counted.
                 lock (frameLock)
                 {
-                    metadata.Add(imagesCaptured + 1, b);
+                    frames.Add(imagesCaptured + 1, b);
 
                     //count images
                     imagesCaptured += 1;
@@ -821,7 +821,7 @@ namespace RecordIt
 
             //push the diff to the session frame buffer
             byte[] imgData = imageToByteArray(encode);
-            SM.pushFrame(imgData);
+            sessionManager.pushFrame(imgData);
 
             encode.Dispose();
 
@@ -843,7 +843,7 @@ namespace RecordIt
 
             // The caller disposes bi and ic; only the difference image is disposed here.
             byte[] imgData = imageToByteArray(encode);
-            SM.pushFrame(imgData);
+            sessionManager.pushFrame(imgData);
 
             encode.Dispose();
 
@@ -851,7 +851,7 @@ namespace RecordIt
 
             // imagesSent - 1 is the older frame of the pair just sent. The newer one stays as the
             // base for the next diff.
-            metadata.Remove(imagesSent - 1);
+            frames.Remove(imagesSent - 1);
 
             //trigger unlock
             imagesDiffing -= 1;
@@ -859,13 +859,13 @@ namespace RecordIt
             // Progress value: the frames still queued, less the diffs in flight.
             if (isCapturing)
             {
-                //update metadata attribute the application controller uses to feed back
+                //update the unsentFrames attribute the application controller uses to feed back
                 //one frame is in the dictionary still in RAM pending save
-                AppData.metadata = ((metadata.Count + 1) - imagesDiffing - 1);
+                AppData.unsentFrames = ((frames.Count + 1) - imagesDiffing - 1);
             }
             else
             {
-                AppData.metadata = (metadata.Count - imagesDiffing - 1);
+                AppData.unsentFrames = (frames.Count - imagesDiffing - 1);
             }
 
         }
@@ -909,7 +909,7 @@ namespace RecordIt
         /// Frame number, from 1, to bitmap. Capture threads add entries and diff threads read and
         /// remove them.
         /// </summary>
-        private Dictionary<int, Image> metadata = new Dictionary<int, Image>();
+        private Dictionary<int, Image> frames = new Dictionary<int, Image>();
         /// <summary>
         /// Held while a capture thread stores a frame, while the first frame is copied and for
         /// the whole of each diff thread.
@@ -918,7 +918,7 @@ namespace RecordIt
         /// <summary>
         /// Disk path of each saved placeit frame, keyed by the same frame number.
         /// </summary>
-        private Dictionary<int, String> metadisk = new Dictionary<int, String>();
+        private Dictionary<int, String> framePaths = new Dictionary<int, String>();
         private int functionCounter = 0;
         private int imagesToDisk = 0;
         /// <summary>

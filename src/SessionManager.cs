@@ -81,10 +81,10 @@ namespace RecordIt
 		public string finalize ()
 		{
 			string finalize = "http://" + this.Ip + "/api/" + session.id + "/finish";
-			Console.WriteLine ("finalize " + AppData.metadata);
-			// AppData.metadata is added to the counted frames: for example, 120 listed frames plus
-			// metadata 3 sends total_frames=123.
-			int total_frames = uploadController.frameList.getTotalFrames () + AppData.metadata;
+			Console.WriteLine ("finalize " + AppData.unsentFrames);
+			// AppData.unsentFrames is added to the counted frames: for example, 120 listed frames
+			// plus 3 unsent frames sends total_frames=123.
+			int total_frames = uploadController.frameList.getTotalFrames () + AppData.unsentFrames;
 			string postData = "";
 			postData += "total_frames=" + total_frames + "&";
 			postData += "fps=" + session.fps +"&";
@@ -112,9 +112,9 @@ namespace RecordIt
 			var data = Encoding.ASCII.GetBytes (postData);
 			Console.WriteLine ("Req: {0}", postData);
 
-			// Reset once it is in the body, so a later finalize does not add the same metadata
-			// again.
-			AppData.metadata = 0;
+			// Reset once it is in the body, so a later finalize does not add the same unsent
+			// frames again.
+			AppData.unsentFrames = 0;
 
 			try {
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create (finalize);
