@@ -194,7 +194,7 @@ namespace RecordIt
             else
             {
                 //setup and start the catpure timer
-                captureTimer.Interval = ((int)(1000 / fps));
+                captureTimer.Interval = 1000 / fps;
                 captureTimer.Tick += new System.EventHandler(CaptureThread);
                 captureTimer.Start();
             }
@@ -283,8 +283,8 @@ namespace RecordIt
                     System.IntPtr hdc = g.GetHdc();    // handle to a device context 
 
                     DrawIcon(hdc,
-                        (int)(pci.ptScreenPos.x) - coordinates[0],
-                        (int)(pci.ptScreenPos.y) - coordinates[1],
+                        pci.ptScreenPos.x - coordinates[0],
+                        pci.ptScreenPos.y - coordinates[1],
                         pci.hCursor);
 
                     g.ReleaseHdc(hdc);
@@ -346,7 +346,7 @@ namespace RecordIt
                     // frames at 69 ms is roughly 25 s of ticks. The click lands 5 px inside the
                     // button's Location.
                     Point loc = AppData.buttons.Location;
-                    LeftMouseClick(loc.X + 5, AppData.buttons.Location.Y + 5);
+                    LeftMouseClick(loc.X + 5, loc.Y + 5);
                     captureAutoClick = true;
                 }
             }
@@ -357,7 +357,7 @@ namespace RecordIt
                 {
                     // Same once-per-start click, after more than 1200 captured frames.
                     Point loc = AppData.buttons.Location;
-                    LeftMouseClick(loc.X + 5, AppData.buttons.Location.Y + 5);
+                    LeftMouseClick(loc.X + 5, loc.Y + 5);
                     captureAutoClick = true;
                 }
             }
@@ -665,8 +665,8 @@ namespace RecordIt
                     System.IntPtr hdc = g.GetHdc();    // handle to a device context 
 
                     DrawIcon(hdc,
-                        (int)(pci.ptScreenPos.x) - coordinates[0],
-                        (int)(pci.ptScreenPos.y) - coordinates[1],
+                        pci.ptScreenPos.x - coordinates[0],
+                        pci.ptScreenPos.y - coordinates[1],
                         pci.hCursor);
 
                     g.ReleaseHdc(hdc);
@@ -755,8 +755,8 @@ namespace RecordIt
                         System.IntPtr hdc = g.GetHdc();    // handle to a device context 
 
                         DrawIcon(hdc,
-                            (int)(pci.ptScreenPos.x) - coordinates[0],
-                            (int)(pci.ptScreenPos.y) - coordinates[1],
+                            pci.ptScreenPos.x - coordinates[0],
+                            pci.ptScreenPos.y - coordinates[1],
                             pci.hCursor);
 
                         g.ReleaseHdc(hdc);

@@ -32,7 +32,7 @@ namespace RecordIt
             g = this.CreateGraphics();
             logBox.Hide();
             KeyPreview = true;
-            AppData.taskbar = tb;
+            AppData.taskbar = taskbar;
         }
 
         // Event handling for screen/monitor setup. Runs before mouseDown events
@@ -217,13 +217,13 @@ namespace RecordIt
             {
                 if (isTop != true)
                 {
-                    captureCoordinates[0] = (int)(AppData.selectionX); 
-                    captureCoordinates[1] = (int)(AppData.selectionY);
+                    captureCoordinates[0] = AppData.selectionX; 
+                    captureCoordinates[1] = AppData.selectionY;
                 }
                 else
                 {
-                    captureCoordinates[0] = (int)(AppData.selectionX);
-                    captureCoordinates[1] = (int)(AppData.selectionY);
+                    captureCoordinates[0] = AppData.selectionX;
+                    captureCoordinates[1] = AppData.selectionY;
 
                 }
             }
@@ -231,18 +231,18 @@ namespace RecordIt
             {
                 // On the external monitor the selection is kept in this form's client coordinates,
                 // so it is converted to screen coordinates for capture.
-                Point pointToConvert = new Point((int)(AppData.selectionX), (int)(AppData.selectionY));
+                Point pointToConvert = new Point(AppData.selectionX, AppData.selectionY);
                 Point convertedPoint = this.PointToScreen(pointToConvert);
                 
                 if (isTop != true)
                 {
-                    captureCoordinates[0] = (int) convertedPoint.X;
-                    captureCoordinates[1] = (int) convertedPoint.Y;
+                    captureCoordinates[0] = convertedPoint.X;
+                    captureCoordinates[1] = convertedPoint.Y;
                 }
                 else
                 {
-                    captureCoordinates[0] = (int)  convertedPoint.X;                    
-                    captureCoordinates[1] = (int) convertedPoint.Y;
+                    captureCoordinates[0] = convertedPoint.X;
+                    captureCoordinates[1] = convertedPoint.Y;
 
                 }
             }
@@ -478,8 +478,7 @@ namespace RecordIt
                 // band on the primary screen.
                 if (mousePos.Y > primaryBounds.Height - 45  && LeftButtonDown)
                 {
-                    Point mousePos1 = Cursor.Position;
-                    Cursor.Position = new Point(mousePos1.X, primaryBounds.Height - 45);
+                    Cursor.Position = new Point(mousePos.X, primaryBounds.Height - 45);
                 }
                 
                 
@@ -883,18 +882,18 @@ namespace RecordIt
                 // so the two do not overlap.
                 if (textPosition.Y < cursorY)
                 {
-                    textPosition.Y = (int)(cursorY + 25);
+                    textPosition.Y = cursorY + 25;
                 }
                 else 
                 {
-                    textPosition.Y = (int)(cursorY - 25 - releaseTextSize.Height);
+                    textPosition.Y = cursorY - 25 - releaseTextSize.Height;
                 }
 
                 if (textPosition.X < cursorX) {
-                    textPosition.X = (int)(cursorX + 25);
+                    textPosition.X = cursorX + 25;
                 }
                 else {
-                    textPosition.X = (int)(cursorX - 25 - releaseTextSize.Width);
+                    textPosition.X = cursorX - 25 - releaseTextSize.Width;
                 }
 
                 if (AppData.appMode == "placeit")
@@ -1129,7 +1128,7 @@ namespace RecordIt
         Graphics g;
 
         private RichTextBox logBox;
-        Taskbar tb = new Taskbar();
+        Taskbar taskbar = new Taskbar();
 
         string currentScreen = "primary";
 
@@ -1228,7 +1227,7 @@ namespace RecordIt
             // Keeps the selection window's existing extended style bits and adds the two flags
             // named in the comment above.
             int wl = GetWindowLong(AppData.selection.Handle, -20);
-            SetWindowLong(AppData.selection.Handle, -20, wl | (int)0x00080000L | (int)0x00000020L);
+            SetWindowLong(AppData.selection.Handle, -20, wl | 0x00080000 | 0x00000020);
         }
 		
         // Destroys the capture form
