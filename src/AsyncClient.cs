@@ -4,8 +4,8 @@ using System.Text;
 
 namespace RecordIt
 {
-	public delegate void ConnectedHandler(IAsyncClient a);
-	public delegate void ClientMessageReceivedHandler(IAsyncClient a, string msg, int frameIndex);
+	public delegate void ConnectedHandler(IAsyncClient client);
+	public delegate void ClientMessageReceivedHandler(IAsyncClient client, string msg, int frameIndex);
 	public delegate void ClientMessageTransferErrorHandler(string msg, int socketIndex);
 	public delegate void ClientMessageConnectionErrorHandler(string msg, int socketIndex);
 

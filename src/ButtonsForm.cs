@@ -66,12 +66,12 @@ namespace RecordIt
             stop.Hide();
             this.Width = record.Width;
             this.Height = record.Height;
-            int[] A = AppData.capture.getCoordinates();
-            int[] B = AppData.capture.getDimensions();
+            int[] coordinates = AppData.capture.getCoordinates();
+            int[] dimensions = AppData.capture.getDimensions();
             // Centred below the capture area. For an area at (100, 200) sized 400x300 and a width
             // of 111: Left = 100 + 200 - 55 = 245, Top = 200 + 300 + 10 = 510.
-            this.Left = A[0] + B[0] / 2 - this.Width/2 ;
-            this.Top =A[1] + B[1] + 10;
+            this.Left = coordinates[0] + dimensions[0] / 2 - this.Width/2 ;
+            this.Top =coordinates[1] + dimensions[1] + 10;
             record.Show();
             AppData.capture.TopMost = true;
             this.TopMost = true;
@@ -85,10 +85,10 @@ namespace RecordIt
             
             this.Width = stop.Width ;
             this.Height = stop.Height ;
-            int[] A = AppData.capture.getCoordinates();
-            int[] B = AppData.capture.getDimensions();
-            this.Left = A[0] + B[0] / 2 - this.Width / 2;
-            this.Top = A[1] + B[1] + 10;
+            int[] coordinates = AppData.capture.getCoordinates();
+            int[] dimensions = AppData.capture.getDimensions();
+            this.Left = coordinates[0] + dimensions[0] / 2 - this.Width / 2;
+            this.Top = coordinates[1] + dimensions[1] + 10;
             stop.Show();
             AppData.capture.TopMost = true;
             this.TopMost = true;

@@ -19,10 +19,9 @@ namespace RecordIt {
 		}
 
 		public Frame getNext() {
-			Frame nextFrame = frames.Find(
+			return frames.Find(
 				currentFrame => currentFrame != null && currentFrame.status == "queued"
 			);
-			return nextFrame;
 		}
 
 		public void removeFrameAtIndex(int index) {
@@ -33,7 +32,7 @@ namespace RecordIt {
 					frameToRemove.frameBinaryData.Dispose();
 				}
 			} catch(ObjectDisposedException e) {
-				Console.WriteLine("Disposed frame: {0}", index, e.Message.ToString());
+				Console.WriteLine("Disposed frame: {0}", index, e.Message);
 			}
 				
 			frames[index]   = null;
@@ -55,8 +54,7 @@ namespace RecordIt {
 		}
 
 		public Frame getFrameAt(int index) {
-			Frame whichFrame        = frames[index];
-			return whichFrame;
+			return frames[index];
 		}
 
 		/// <summary>

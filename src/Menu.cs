@@ -38,7 +38,7 @@ namespace RecordIt {
 			recordingsItem = new ToolStripMenuItem();
 			recordingsItem.Text = "Recent Screencasts";
 			menu.Items.Add(recordingsItem);
-			String recordings = Settings.Default.recordings.ToString();
+			String recordings = Settings.Default.recordings;
 			if (!String.IsNullOrEmpty(recordings)) {
 				Create_Recordings(recordingsItem);
 			}

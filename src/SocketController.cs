@@ -117,11 +117,11 @@ namespace RecordIt
 		}
 
 		/** event delegates **/
-		public void MessageReceived(IAsyncClient a, string msg, int frameIndex)
+		public void MessageReceived(IAsyncClient client, string msg, int frameIndex)
 		{
 			// The client is freed before notifying, so the tryToUploadNextFrame that follows can
 			// reuse this socket.
-			a.setStatusTo ("free");
+			client.setStatusTo ("free");
 			uploadControllerInstance.frameTransferComplete (msg, frameIndex); // tell UploadController that the frame finished
 			// Only the first reply ever received sets canFinalize.
 			if (setFinalize) {
@@ -133,7 +133,7 @@ namespace RecordIt
 			}
 		}
 
-		public void SocketConnected(IAsyncClient a)
+		public void SocketConnected(IAsyncClient client)
 		{
 			connectionsCounter++;
 			// Availability is reported once, on the first connect; a replacement that connects

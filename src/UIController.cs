@@ -293,8 +293,8 @@ namespace RecordIt {
 			// this depends on the key order of the response.
 			obj_session                       = serializer.Deserialize<Dictionary<string, string>>(AppData.session);
 
-			v_shortlink                       = obj_session.Values.ElementAt(1).ToString();
-			v_date                            = obj_session.Values.ElementAt(8).ToString();
+			v_shortlink                       = obj_session.Values.ElementAt(1);
+			v_date                            = obj_session.Values.ElementAt(8);
 			v_datemodified                    = DateTime.Parse(v_date).ToString("MMMM dd, yyyy h:mm tt");
 
 			// History format: entries of "date%link" joined by '|', oldest first. For example,

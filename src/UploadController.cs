@@ -57,17 +57,16 @@ namespace RecordIt
 
 		public void frameTransferComplete (string msg, int frameIndex)
 		{
-			int frameNum = frameIndex;
-			Console.WriteLine ("Frame[{0}] OK", frameNum);
+			Console.WriteLine ("Frame[{0}] OK", frameIndex);
 			// A null or empty reply counts as a failed transfer.
 			if (frameList != null && msg != null && msg != "") {
-				frameList.removeFrameAtIndex (frameNum);
+				frameList.removeFrameAtIndex (frameIndex);
 				// The retry limit counts failures since the last frame that got through.
 				retries = 0;
 				AppData.UIController.Recording_Status (frameList.getCompletedPercentage ());
 				checkForUploadCompletion ();
 			} else {
-				frameTransferError ("Frame failed null message", frameNum);
+				frameTransferError ("Frame failed null message", frameIndex);
 			}
 
 			tryToUploadNextFrame ();
