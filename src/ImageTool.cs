@@ -42,7 +42,7 @@ namespace RecordIt
 
             // Rows are padded to a multiple of 4 bytes. A 5-pixel row uses 15 bytes in a 16-byte
             // stride, so 1 byte is skipped per row.
-            int diff = data.Stride - image1.Width * 3;
+            int padding = data.Stride - image1.Width * 3;
             byte[] rgb = new byte[3];
             byte[] rgb2 = new byte[3];
 
@@ -73,11 +73,11 @@ namespace RecordIt
                 }
 
                 // Moves all three pointers past the row padding so the next row starts aligned.
-                if (diff > 0)
+                if (padding > 0)
                 {
-                    scan0 += diff;
-                    scan1 += diff;
-                    cloneScan0 += diff;
+                    scan0 += padding;
+                    scan1 += padding;
+                    cloneScan0 += padding;
                 }
             }
 
@@ -131,7 +131,7 @@ namespace RecordIt
             colorArray[2] = matchColor.R; //red
 
 
-            int diff = data.Stride - image1.Width * 3;
+            int padding = data.Stride - image1.Width * 3;
 
             /*
              * Classic algorithm, in two major steps:
@@ -186,11 +186,11 @@ namespace RecordIt
 
                     }
                 }
-                if (diff > 0)
+                if (padding > 0)
                 {
-                    scan0 += diff;
-                    scan1 += diff;
-                    cloneScan0 += diff;
+                    scan0 += padding;
+                    scan1 += padding;
+                    cloneScan0 += padding;
                 }
             }
 
@@ -242,7 +242,7 @@ namespace RecordIt
             colorArray[1] = matchColor.G; //green
             colorArray[2] = matchColor.R; //red
 
-            int diff = data.Stride - image1.Width * 3;
+            int padding = data.Stride - image1.Width * 3;
 
             for (int y = 0; y < height; y++)
             {
@@ -260,11 +260,11 @@ namespace RecordIt
 
                     }
                 }
-                if (diff > 0)
+                if (padding > 0)
                 {
-                    scan0 += diff;
-                    scan1 += diff;
-                    cloneScan0 += diff;
+                    scan0 += padding;
+                    scan1 += padding;
+                    cloneScan0 += padding;
                 }
             }
 
